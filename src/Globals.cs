@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Globals : MonoBehaviour
+{
+    void Start ()
+    {
+		
+	}
+	
+	void Update ()
+    {
+		
+	}
+}
