@@ -1,6 +1,4 @@
 using UnityEngine;
-using DunGen;
-using DunGen.Graph;
 
 /// <summary>
 /// Has no behaviour yet; both Unity callbacks are empty.
