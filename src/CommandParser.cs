@@ -173,6 +173,12 @@ class CommandParser
 
                     playerInventory = NetworkServer.connections[id].identity.GetComponent<PlayerInventory>();
                 }
+                else
+                {
+                    var conn = NetworkServer.connections.Values.First(c => c.isAuthenticated && c.identity.GetComponent<PlayerName>().playerName == playerNameOrID);
+
+                    playerInventory = conn.identity.GetComponent<PlayerInventory>();
+                }
 
                 playerInventory.AddItem(item);
 

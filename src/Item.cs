@@ -21,6 +21,7 @@ public struct Item
         MobDrop,
         Equip,
         Consumable,
+        MaxItems,
     }
 
     public enum SlotEquipable

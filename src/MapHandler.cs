@@ -137,6 +137,7 @@ public class MapHandler : MonoBehaviour
     }
 
     private void Start() {
+        StartCoroutine(WaitForServer());
     }
     /// <summary>
     /// Chunk loading and spawner spawning need an active server, so this waits a frame at a time

@@ -41,7 +41,7 @@ public class MobCombat : MonoBehaviour
         // Clamping keeps HP from going negative and reports only the damage actually dealt. For
         // example, 50 damage against 30 HP is recorded as 30.
         damage = Mathf.Clamp(damage, 0, stats.currentHp);
-        stats.NetworkcurrentHp = stats.currentHp - damage;
+        stats.currentHp = stats.currentHp - damage;
 
         effects.RpcFlash();
         effects.RpcDamageIndicator(damage);

@@ -69,7 +69,7 @@ public class MobDrops : NetworkBehaviour
 
                 GameObject groundItem = Instantiate(itemPrefab);
                 // Set before Spawn so clients receive the item in the initial state.
-                groundItem.GetComponent<GroundItem>().Networkitem = drop;
+                groundItem.GetComponent<GroundItem>().item = drop;
                 NetworkServer.Spawn(groundItem);
                 groundItem.GetComponent<GroundItem>().SpawnAnim(transform.position);
             }

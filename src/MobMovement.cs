@@ -27,7 +27,7 @@ public class MobMovement : MonoBehaviour
 
         GetComponent<MobDrops>().GenerateDrops(info);
         movementRoutine = StartCoroutine(MovementLoop());
-        GetComponent<MobEffects>().NetworkmobID = info.mobID;
+        GetComponent<MobEffects>().mobID = info.mobID;
         GetComponent<MobEffects>().WrapCollider();
     }
 

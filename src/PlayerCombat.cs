@@ -86,8 +86,7 @@ public class PlayerCombat : NetworkBehaviour
 
     int CalculateRealDamage(GameObject attacker, int damage)
     {
-        // The process flag is ignored, and an empty body slot would leave item or item.stats null
-        // here.
+        // The process flag is ignored.
         Item item = inventory.GetEquippedItem(Item.SlotEquipable.Body, out bool process);
 
         // Defense is subtracted as is, e.g. 10 damage minus 4 defense is 6; a result below 0 is
@@ -102,8 +101,8 @@ public class PlayerCombat : NetworkBehaviour
         //Clamp the damage to ensure that we're not dealing more damage than the player has health
         damage = Mathf.Clamp(damage, 0, stats.currentHp);
 
-        // Writes through the Network property so the new hp syncs to clients.
-        stats.NetworkcurrentHp = stats.currentHp - damage;
+        // Writes the SyncVar so the new hp syncs to clients.
+        stats.currentHp = stats.currentHp - damage;
 
         //Flash the player that they're being hit, and tell them what was done to them via the damage indicator
         //The indicator only shows if damage was actually dealt

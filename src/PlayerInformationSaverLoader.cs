@@ -40,21 +40,21 @@ public class PlayerInformationSaverLoader : MonoBehaviour
     public void LoadInformation(CharacterInformation info)
     {
         transform.position = new Vector2(info.positionX, info.positionY);
-        name.NetworkplayerName = info.characterName;
+        name.playerName = info.characterName;
         playerID = info.identifier;
         characterID = info.characterID;
-        // Network setters replicate the loaded values to clients.
-        stats.NetworkcurrentHp = info.hp;
-        stats.NetworkcurrentMp = info.mp;
-        stats.NetworkcurrentXp = info.xp;
-         stats.NetworkcurrentLevel = info.currentLevel;
-        stats.Networkstrength = info.strength;
-        stats.Networkagility = info.agility;
-        stats.Networkdexterity = info.dexterity;
-        stats.Networkconstitution = info.constitution;
-        stats.Networkintelligence = info.intelligence;
-        stats.Networkwisdom = info.wisdom;
-        inventory.Networkcoins = info.coins;
+        // The SyncVars replicate the loaded values to clients.
+        stats.currentHp = info.hp;
+        stats.currentMp = info.mp;
+        stats.currentXp = info.xp;
+         stats.currentLevel = info.currentLevel;
+        stats.strength = info.strength;
+        stats.agility = info.agility;
+        stats.dexterity = info.dexterity;
+        stats.constitution = info.constitution;
+        stats.intelligence = info.intelligence;
+        stats.wisdom = info.wisdom;
+        inventory.coins = info.coins;
         // The inventory is resized before loading so saved slot indexes fit.
         inventory.ResizeInventory(info.inventorySlots);
 

@@ -1,4 +1,4 @@
-using DraggingItem;
+using static DraggingItem;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

@@ -1,0 +1,8 @@
+/// <summary>
+/// A character's class; items may require one.
+/// </summary>
+public enum Class
+{
+    NoClass,
+    Ranger,
+}
