@@ -1,1 +1,108 @@
-class P{static void Main(){}}
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using Mirror;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// The start: dotnet run --project example -- &lt;server|register|connect|host&gt; [user] [password] [address]
+/// Builds the scene, types into the login fields, clicks the button and runs the player loop at 60
+/// frames a second until standard input ends. Each input line is the next frame's input: KeyCode names
+/// pressed (D*30 holds D for 30 frames), "mouse X Y" moves the pointer, "&gt;text" types into the focused field.
+/// </summary>
+static class Program
+{
+    static readonly Dictionary<string, string> buttons = new Dictionary<string, string> {
+        ["server"] = "Server", ["register"] = "RegisterAccount", ["connect"] = "ConnectToServer", ["host"] = "Host" };
+
+    static int Main(string[] args)
+    {
+        if (args.Length == 0 || !buttons.ContainsKey(args[0]))
+        {
+            Console.Error.WriteLine("usage: example <server|register|connect|host> [user] [password] [address]");
+            return 1;
+        }
+
+        var lines = new BlockingCollection<string>();
+        new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+
+        ShowTexts();
+        var scene = Scene.Build();
+        PlayerLoop.RunFrame(); // Start: the login screen fills in its defaults
+        scene.TypeLogin(args.Length > 1 ? args[1] : null, args.Length > 2 ? args[2] : null, args.Length > 3 ? args[3] : null);
+        scene.Click(buttons[args[0]]);
+        Console.WriteLine("Clicked " + buttons[args[0]]);
+
+        var held = new Dictionary<KeyCode, int>();
+        var clock = Stopwatch.StartNew();
+        for (long frame = 1; !lines.IsCompleted && !Application.quitRequested; frame++)
+        {
+            if (lines.TryTake(out var line)) Input(line, held);
+            foreach (var key in held.Keys.ToList())
+            {
+                UnityEngine.Input.SetKey(key, held[key] > 0);
+                if (held[key]-- <= 0) held.Remove(key);
+            }
+            PlayerLoop.RunFrame();
+            ShowPending();
+            var wait = frame * 1000 / 60 - clock.ElapsedMilliseconds;
+            if (wait > 0) Thread.Sleep((int)wait);
+        }
+
+        if (NetworkServer.active && NetworkClient.isConnected) scene.Manager.StopHost();
+        else if (NetworkServer.active) scene.Manager.StopServer();
+        else if (NetworkClient.active) scene.Manager.StopClient();
+        PlayerLoop.RunFrame();
+        Console.Out.Flush();
+        Environment.Exit(0);
+        return 0;
+    }
+
+    /// <summary>One line of input for the next frame.</summary>
+    static void Input(string line, Dictionary<KeyCode, int> held)
+    {
+        if (line.StartsWith(">"))
+        {
+            var field = EventSystem.current?.currentSelectedGameObject?.GetComponent<TMP_InputField>();
+            if (field != null) field.text += line.Substring(1);
+            return;
+        }
+        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 3 && words[0] == "mouse")
+        {
+            UnityEngine.Input.mousePosition = new Vector3(float.Parse(words[1]), float.Parse(words[2]));
+            return;
+        }
+        foreach (var w in words)
+        {
+            var parts = w.Split('*');
+            if (Enum.TryParse(parts[0], out KeyCode key))
+                held[key] = parts.Length > 1 ? int.Parse(parts[1]) : 1;
+            else
+                Console.Error.WriteLine("unknown key: " + parts[0]);
+        }
+    }
+
+    static readonly HashSet<TMP_Text> pending = new HashSet<TMP_Text>();
+    static readonly Dictionary<TMP_Text, string> shown = new Dictionary<TMP_Text, string>();
+
+    /// <summary>Prints "object: text" whenever a text on screen changes.</summary>
+    static void ShowTexts() => TMP_Text.TextChanged += Show;
+
+    /// <summary>Texts changed while hidden are shown once they are on screen.</summary>
+    static void ShowPending()
+    {
+        foreach (var t in pending.ToList()) Show(t);
+    }
+
+    static void Show(TMP_Text t)
+    {
+        if (t == null) { pending.Remove(t); return; }
+        if (!t.gameObject.activeInHierarchy || !t.enabled) { pending.Add(t); return; }
+        pending.Remove(t);
+        if (shown.TryGetValue(t, out var old) && old == t.text) return;
+        shown[t] = t.text;
+        Console.WriteLine($"{t.gameObject.name}: {t.text}");
+    }
+}
