@@ -11,6 +11,9 @@ namespace UnityEngine
         public Vector2 velocity;
         public bool isKinematic;
         public float mass = 1f;
+        /// <summary>Held only: no gravity or rotation is simulated.</summary>
+        public float gravityScale = 1f;
+        public bool freezeRotation;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {

@@ -60,9 +60,16 @@ namespace UnityEngine
             new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
     }
 
+    public sealed class Shader : Object
+    {
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+
     public class Material : Object
     {
+        public Shader shader;
         public Texture mainTexture;
+        public Material(Shader shader) { this.shader = shader; }
     }
 
     public sealed class Font : Object

@@ -36,6 +36,8 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public Type type;
         public Sprite sprite;
         public float fillAmount = 1f;
     }
@@ -55,6 +57,8 @@ namespace UnityEngine.UI
             if (interactable) onClick.Invoke();
         }
     }
+
+    public sealed class GraphicRaycaster : Behaviour { }
 
     public sealed class GridLayoutGroup : Behaviour
     {
