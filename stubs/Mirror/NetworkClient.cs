@@ -10,9 +10,12 @@ namespace Mirror
 {
     public static class NetworkClient
     {
-        /// <summary>True from Connect until Shutdown (StopClient), even while still connecting.</summary>
-        public static bool active { get; private set; }
-        public static bool isConnected { get; private set; }
+        enum ConnectState { None, Connecting, Connected, Disconnected }
+        static ConnectState state;
+
+        /// <summary>Connecting or connected.</summary>
+        public static bool active => state == ConnectState.Connecting || state == ConnectState.Connected;
+        public static bool isConnected => state == ConnectState.Connected;
         public static NetworkConnection connection { get; private set; }
         public static bool isLocalClient => connection != null && connection.isLocal;
 
@@ -32,7 +35,7 @@ namespace Mirror
         public static void Connect(string address, int port)
         {
             Disconnect();
-            active = true;
+            state = ConnectState.Connecting;
             NetEventQueue q = events = new NetEventQueue();
             NetworkConnectionToServer conn = new NetworkConnectionToServer { address = address };
             connection = conn;
@@ -54,7 +57,7 @@ namespace Mirror
         internal static void ConnectLocal()
         {
             Disconnect();
-            active = true;
+            state = ConnectState.Connecting;
             events = new NetEventQueue();
             NetworkConnectionToClient server = new NetworkConnectionToClient(0, "localhost") { isLocal = true };
             NetworkConnectionToServer client = new NetworkConnectionToServer { isLocal = true, address = "localhost", localPeer = server };
@@ -75,8 +78,8 @@ namespace Mirror
             connection.Send(msg);
         }
 
-        /// <summary>Leaves the server. A TCP client gets no OnClientDisconnect for it; the host's own
-        /// client does, on the next pump.</summary>
+        /// <summary>Leaves the server (no longer active). A TCP client gets no OnClientDisconnect for it;
+        /// the host's own client does, on the next pump.</summary>
         public static void Disconnect()
         {
             NetworkConnection conn = connection;
@@ -88,7 +91,7 @@ namespace Mirror
         internal static void ConnectionClosed(NetworkConnection conn)
         {
             if (conn != connection) return;
-            isConnected = false;
+            state = ConnectState.Disconnected;
             ClientScene.ready = false;
         }
 
@@ -104,14 +107,14 @@ namespace Mirror
                 {
                     if (e.kind == NetEventKind.Connect)
                     {
-                        isConnected = true;
+                        state = ConnectState.Connected;
                         onConnect?.Invoke(e.conn);
                     }
                     else if (e.kind == NetEventKind.Data && isConnected)
                         MessagePacker.Dispatch(handlers, e.conn, e.data);
                     else if (e.kind == NetEventKind.Disconnect)
                     {
-                        isConnected = false;
+                        state = ConnectState.Disconnected;
                         ClientScene.ready = false;
                         ClientScene.localPlayer = null;
                         onDisconnect?.Invoke(e.conn);
@@ -126,8 +129,7 @@ namespace Mirror
         {
             Disconnect();
             connection = null;
-            active = false;
-            isConnected = false;
+            state = ConnectState.None;
             ClientScene.ready = false;
             ClientScene.localPlayer = null;
             events = new NetEventQueue();

@@ -1,11 +1,26 @@
 // Stand-in for Mirror: NetworkManager. Starts and stops server, client and host, runs Mirror's order
 // of callbacks (authenticator, connect, ready, add player, disconnect, stop) and pumps the network in
 // LateUpdate, so every callback runs on the main thread.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Mirror
 {
     public enum SceneOperation { Normal, LoadAdditive, UnloadAdditive }
+
+    /// <summary>Host side (tests): resets all networking state (server, client, handlers, spawned
+    /// objects) without callbacks, so that a test can start afresh.</summary>
+    public static class NetworkReset
+    {
+        public static void Reset()
+        {
+            NetworkClient.Shutdown();
+            NetworkServer.Shutdown(false);
+            NetworkClient.ClearHandlers();
+            NetworkServer.ClearHandlers();
+            NetworkIdentity.spawned.Clear();
+        }
+    }
 
     public class NetworkManager : MonoBehaviour
     {
@@ -13,6 +28,8 @@ namespace Mirror
         /// <summary>TCP port the server listens on and clients connect to.</summary>
         public int port = 7777;
         public GameObject playerPrefab;
+        /// <summary>Prefabs the server may spawn (a remote client would need them; only held here).</summary>
+        public List<GameObject> spawnPrefabs = new List<GameObject>();
         public NetworkAuthenticator authenticator;
         public bool autoCreatePlayer = true;
 
@@ -32,7 +49,7 @@ namespace Mirror
         }
 
         /// <summary>Stops everything when the manager goes (as when a test tears its scene down).</summary>
-        public virtual void OnDestroy() => Shutdown();
+        public virtual void OnDestroy() => NetworkReset.Reset();
 
         public virtual void OnApplicationQuit()
         {
@@ -41,17 +58,6 @@ namespace Mirror
         }
 
         public virtual void ConfigureServerFrameRate() { }
-
-        /// <summary>Host side: resets all networking state (server, client, handlers, spawned objects)
-        /// without callbacks, so that a test can start afresh.</summary>
-        public static void Shutdown()
-        {
-            NetworkClient.Shutdown();
-            NetworkServer.Shutdown(false);
-            NetworkClient.ClearHandlers();
-            NetworkServer.ClearHandlers();
-            NetworkIdentity.spawned.Clear();
-        }
 
         // ---- start and stop
 
