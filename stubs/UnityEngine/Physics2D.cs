@@ -50,7 +50,7 @@ namespace UnityEngine
 
     public sealed class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1, 1);
         internal override Vector2 LocalSize => size;
     }
 
@@ -103,14 +103,18 @@ namespace UnityEngine
             return list;
         }
 
-        /// <summary>One physics step: bodies move by their velocity, then triggers that began touching are told.</summary>
+        /// <summary>
+        /// One physics step: non-kinematic bodies move by their velocity, then triggers that began touching are told.
+        /// </summary>
         internal static void Step(float dt)
         {
             foreach (GameObject go in PlayerLoop.SceneObjects())
-                if (go.activeInHierarchy && go.GetComponent<Rigidbody2D>() is Rigidbody2D rb && rb.velocity != Vector2.zero)
-                    go.transform.position += (Vector3)(rb.velocity * dt);
+                if (go.activeInHierarchy && go.GetComponent<Rigidbody2D>() is Rigidbody2D body && !body.isKinematic && body.velocity != Vector2.zero)
+                    go.transform.position += (Vector3)(body.velocity * dt);
 
             List<Collider2D> all = Colliders(AllLayers);
+            Bounds[] boxes = all.ConvertAll(c => c.bounds).ToArray();
+            Rigidbody2D[] bodies = all.ConvertAll(c => c.attachedRigidbody).ToArray();
             HashSet<(Collider2D, Collider2D)> now = new HashSet<(Collider2D, Collider2D)>();
             List<(Collider2D, Collider2D)> entered = new List<(Collider2D, Collider2D)>();
             for (int i = 0; i < all.Count; i++)
@@ -118,9 +122,9 @@ namespace UnityEngine
                 {
                     Collider2D a = all[i], b = all[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
-                    Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+                    Rigidbody2D ra = bodies[i], rb = bodies[j];
                     if (ra == null && rb == null || ra == rb) continue;
-                    if (!a.bounds.Intersects(b.bounds)) continue;
+                    if (!boxes[i].Intersects(boxes[j])) continue;
                     now.Add((a, b));
                     if (!s_Touching.Contains((a, b))) entered.Add((a, b));
                 }

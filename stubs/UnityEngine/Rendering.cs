@@ -38,7 +38,9 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
+        /// <summary>Host: the texture GetTemporary gave out last.</summary>
+        public static RenderTexture lastTemporary;
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => lastTemporary = new RenderTexture(width, height, depthBuffer);
         public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
