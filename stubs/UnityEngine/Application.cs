@@ -7,11 +7,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Out.WriteLine(message);
-        public static void Log(object message, Object context) => Console.Out.WriteLine(message);
         public static void LogWarning(object message) => Console.Out.WriteLine(message);
-        public static void LogWarning(object message, Object context) => Console.Out.WriteLine(message);
         public static void LogError(object message) => Console.Out.WriteLine(message);
-        public static void LogError(object message, Object context) => Console.Out.WriteLine(message);
         public static void LogException(Exception exception) => PlayerLoop.LogException(exception);
     }
 
@@ -70,7 +67,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string name) => Array.IndexOf(s_Names, name);
-        public static string LayerToName(int layer) => s_Names[layer] ?? "";
         public static int GetMask(params string[] names)
         {
             int mask = 0;

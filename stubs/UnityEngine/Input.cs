@@ -56,7 +56,6 @@ namespace UnityEngine
             if (axis == "Vertical") return Axis(KeyCode.S, KeyCode.DownArrow, KeyCode.W, KeyCode.UpArrow);
             throw new UnityException($"Input Axis {axis} is not setup.");
         }
-        public static float GetAxis(string axis) => GetAxisRaw(axis);
         static float Axis(KeyCode neg1, KeyCode neg2, KeyCode pos1, KeyCode pos2) =>
             (GetKey(pos1) || GetKey(pos2) ? 1f : 0f) - (GetKey(neg1) || GetKey(neg2) ? 1f : 0f);
     }

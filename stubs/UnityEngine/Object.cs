@@ -12,7 +12,6 @@ namespace UnityEngine
         [NonSerialized] string m_Name = "";
 
         public virtual string name { get => m_Name; set => m_Name = value; }
-        public int GetInstanceID() => m_Id;
         internal Object CloneAsset()
         {
             Object o = (Object)MemberwiseClone();
@@ -35,7 +34,6 @@ namespace UnityEngine
 
         /// <summary>Destroys the object at the end of the frame (or t seconds later), as Unity does.</summary>
         public static void Destroy(Object obj, float t = 0f) => PlayerLoop.QueueDestroy(obj, t);
-        public static void DestroyImmediate(Object obj) => PlayerLoop.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object => Cloner.Instantiate(original, null, false, null, null);

@@ -10,14 +10,13 @@ namespace UnityEngine
     {
         public Vector2 velocity;
         public bool isKinematic;
-        public float mass = 1f;
         /// <summary>Held only: no gravity or rotation is simulated.</summary>
         public float gravityScale = 1f;
         public bool freezeRotation;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
-            velocity += mode == ForceMode2D.Impulse ? force / mass : force / mass * Time.fixedDeltaTime;
+            velocity += mode == ForceMode2D.Impulse ? force : force * Time.fixedDeltaTime; // mass 1
         }
     }
 
@@ -81,9 +80,7 @@ namespace UnityEngine
     {
         public Collider2D collider;
         public Vector2 point, normal;
-        public float distance, fraction;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public float distance;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
@@ -181,8 +178,7 @@ namespace UnityEngine
                 if (miss) continue;
                 hits.Add(new RaycastHit2D
                 {
-                    collider = c, point = origin + d * tmin, normal = normal, distance = tmin,
-                    fraction = float.IsInfinity(distance) ? 0f : tmin / distance
+                    collider = c, point = origin + d * tmin, normal = normal, distance = tmin
                 });
             }
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
