@@ -27,8 +27,8 @@ static class Program
         var lines = new BlockingCollection<string>();
         new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
 
-        ShowTexts();
         var scene = Scene.Build();
+        ShowTexts();
         PlayerLoop.RunFrame(); // Start: the login screen fills in its defaults
         scene.TypeLogin(args.Length > 1 ? args[1] : null, args.Length > 2 ? args[2] : null, args.Length > 3 ? args[3] : null);
         scene.Click(buttons[args[0]]);

@@ -32,30 +32,28 @@ public class StartTests : IDisposable
             Assert.Equal(0, mob.mobID);
         Game.Frames(600);
         Assert.Equal(3, Object.FindObjectsOfType<MobStats>().Length);
+        Assert.Empty(PlayerLoop.Errors);
     }
 
     [Fact]
     public void RegisterStoresTheAccountAndItsCharacterOrShowsTheServersReason()
     {
         using var server = new Game.ServerProcess();
-        var s = Game.Start();
         string user = "reg" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        s.TypeLogin(user, "pw");
-        s.Click("RegisterAccount");
-        Assert.True(Game.Until(() => s["AccountCreationPopup"].activeSelf, 10, true));
-        Assert.Equal("Account created successfully, click to return to login.", Popup(s));
-        Assert.Equal("", s.Get<TMP_InputField>("Username").text);
-        Assert.Equal("", s.Get<TMP_InputField>("Password").text);
-        Assert.True(Game.Until(() => !NetworkClient.active, 2, true));
-        Assert.Equal(user, Character(user).characterName);
-
-        s.Click("DisablePopup");
-        Assert.False(s["AccountCreationPopup"].activeSelf);
-
-        s.TypeLogin(user, "other");
-        s.Click("RegisterAccount");
-        Assert.True(Game.Until(() => s["AccountCreationPopup"].activeSelf, 10, true));
-        Assert.Equal("Username is already taken, click to return to login.", Popup(s));
+        foreach (var answer in new[] { "Account created successfully", "Username is already taken" })
+        {
+            var s = Game.Start(); // a new run of the game: the client keeps its old key after it disconnects
+            s.TypeLogin(user, "pw");
+            s.Click("RegisterAccount");
+            Assert.True(Game.Until(() => s["AccountCreationPopup"].activeSelf, 10, true));
+            Assert.Equal(answer + ", click to return to login.", Popup(s));
+            Assert.Equal("", s.Get<TMP_InputField>("Username").text);
+            Assert.Equal("", s.Get<TMP_InputField>("Password").text);
+            Assert.False(NetworkClient.active);
+            Assert.Equal(user, Character(user).characterName);
+            s.Click("DisablePopup");
+            Assert.False(s["AccountCreationPopup"].activeSelf);
+        }
     }
 
     [Fact]
@@ -68,13 +66,14 @@ public class StartTests : IDisposable
         s.Click("ConnectToServer");
         Assert.True(Game.Until(() => s["AccountCreationPopup"].activeSelf, 10, true));
         Assert.Equal("Wrong username or password, click to return to login.", Popup(s));
-        Assert.True(Game.Until(() => !NetworkClient.active, 2, true));
+        Assert.False(NetworkClient.active);
 
-        s.Click("DisablePopup");
+        s = Game.Start();
         s.TypeLogin("bob", "secret");
         s.Click("ConnectToServer");
         Assert.True(server.WaitFor("OnServerAddPlayer"));
         Assert.Contains(Character("bob").identifier.ToString(), server.Output);
+        Assert.True(NetworkClient.isConnected);
         Assert.False(s["AccountCreationPopup"].activeSelf);
     }
 
@@ -113,5 +112,6 @@ public class StartTests : IDisposable
         Assert.Equal("0/20", s.Get<TextMeshProUGUI>("XpText").text);
         Assert.Equal(new Vector2(3, -2), (Vector2)s.Camera.transform.position);
         Assert.True(Game.Until(() => Object.FindObjectsOfType<MobStats>().Length == 3, 30));
+        Assert.Empty(PlayerLoop.Errors);
     }
 }
