@@ -1,0 +1,154 @@
+using System;
+using System.Linq;
+using Mirror;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Chat and the console commands an admin tool sends, with the host logged in.</summary>
+public class ChatTests : IDisposable
+{
+    public void Dispose()
+    {
+        var errors = PlayerLoop.Errors.ToList();
+        Game.Reset();
+        Assert.Empty(errors);
+    }
+
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Game.Frames(1);
+        Input.SetKey(key, false);
+        Game.Frames(1);
+    }
+
+    /// <summary>The chat lines shown, top first.</summary>
+    static string[] Lines(Scene s) =>
+        s["ChatMessages"].GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).ToArray();
+
+    [Fact]
+    public void ReturnOpensTheChatAndSendsTheTypedLineStampedByTheServer()
+    {
+        var s = Game.Host("chatter", "secret");
+        var panel = s.Get<SlideAwayChat>("ChatPanel");
+        var input = s.Get<TMP_InputField>("ChatInput");
+        s.Click("ChatSlideButton");
+        Game.Frames(60);
+        Assert.False(panel.open);
+
+        Press(KeyCode.Return);
+        Assert.True(panel.open);
+        Assert.Same(input, TMP_InputField.focused);
+        TMP_InputField.focused.text += "hello";
+        Press(KeyCode.Return);
+        Assert.Null(TMP_InputField.focused);
+        Assert.Equal("", input.text);
+        Assert.Equal(("hello", "chatter", 0), (s.Chat.messages[0].message, s.Chat.messages[0].senderName, s.Chat.messages[0].senderID));
+        Assert.Equal(new[] { "<color=black>[chatter]:</color> hello" }, Lines(s));
+
+        // A client's message reaches everyone under the name and id of its connection.
+        NetworkClient.Send(new Chat.ChatMessage { message = "hi", senderName = "mallory", senderID = 7 });
+        Game.Frames(2);
+        Assert.Equal(("hi", "chatter", 0), (s.Chat.messages[0].message, s.Chat.messages[0].senderName, s.Chat.messages[0].senderID));
+        Assert.Equal(2, s.Chat.messages.Count);
+    }
+
+    [Fact]
+    public void ClientsKeepTheNewestHundredShowFourScrolledByTheButtonsAndSkipEmptyLines()
+    {
+        var s = Game.Host("chatter", "secret");
+        Press(KeyCode.Return);
+        Press(KeyCode.Return);
+        Game.Frames(2);
+        Assert.Empty(s.Chat.messages);
+        for (int i = 1; i <= 102; i++) s.Chat.SendMessage("m" + i);
+        Game.Frames(2);
+        Assert.Equal(100, s.Chat.messages.Count);
+        Assert.Equal(("m102", "m3"), (s.Chat.messages[0].message, s.Chat.messages[99].message));
+        string[] Shown() => Lines(s).Select(l => l.Substring(l.LastIndexOf(' ') + 1)).ToArray();
+        Assert.Equal(new[] { "m102", "m101", "m100", "m99" }, Shown());
+
+        s.Click("ScrollChatUp");
+        s.Click("ScrollChatUp");
+        Game.Frames(1);
+        Assert.Equal(new[] { "m100", "m99", "m98", "m97" }, Shown());
+        for (int i = 0; i < 5; i++) s.Click("ScrollChatDown");
+        Game.Frames(1);
+        Assert.Equal(new[] { "m102", "m101", "m100", "m99" }, Shown());
+        for (int i = 0; i < 200; i++) s.Click("ScrollChatUp");
+        Game.Frames(1);
+        Assert.Equal(new[] { "m6", "m5", "m4", "m3" }, Shown());
+    }
+
+    [Fact]
+    public void ADedicatedServerSpeaksAsSystem()
+    {
+        var s = Game.Start();
+        s.Click("Server");
+        s.Chat.SendMessage("restarting soon");
+        var m = s.Chat.messages.Single();
+        Assert.Equal(("restarting soon", "SYSTEM", 0), (m.message, m.senderName, m.senderID));
+    }
+
+    /// <summary>The admin tool: the host's own client connection sends ConsoleMessages and handles DebugMessages.</summary>
+    static Func<string, DebugMessage> Console()
+    {
+        var answers = new System.Collections.Generic.List<DebugMessage>();
+        NetworkClient.RegisterHandler<DebugMessage>((conn, m) => answers.Add(m), false);
+        return command =>
+        {
+            answers.Clear();
+            NetworkClient.Send(new ConsoleMessage { message = command });
+            Game.Frames(3);
+            return answers.SingleOrDefault();
+        };
+    }
+
+    static int Held(Scene s, string item) =>
+        ((System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<int, Item>>)Scene.Read(s.Player.GetComponent<PlayerInventory>(), "inventory"))
+        .Where(p => p.Value.isItem && p.Value.name == item).Sum(p => p.Value.amount);
+
+    [Fact]
+    public void ConsoleCommandsRunAndAnswerTheAskingConnection()
+    {
+        var s = Game.Host("chatter", "secret");
+        var ask = Console();
+
+        var help = ask("help");
+        Assert.Equal((short)ConsoleColor.Green, help.c);
+        Assert.Equal(new[] { "help", "say", "playing", "additem", "restart" }, help.message.Split('\n').Select(l => l.Split(':')[0]));
+        Assert.Equal("say: Sends a message to all clients. Useage (say <msg>)", ask("help say").message);
+
+        var say = ask("say hi all");
+        Assert.Equal(("[Server]: hi all", (short)ConsoleColor.Magenta), (say.message, say.c));
+        Assert.Equal(("hi all", "chatter"), (s.Chat.messages[0].message, s.Chat.messages[0].senderName));
+
+        Assert.Equal("0: chatter", ask("playing").message);
+
+        int goo = Held(s, "Blue Goo"), bows = Held(s, "Wooden Bow");
+        Assert.Equal("Added Blue Goox5 to player: chatter", ask("additem chatter 2 12 5").message);
+        Assert.Equal("Added Wooden Bowx1 to player: 0", ask("additem 0 3 0 9").message);
+        Assert.Equal((goo + 5, bows + 1), (Held(s, "Blue Goo"), Held(s, "Wooden Bow")));
+
+        Assert.Null(ask("restart"));
+        Assert.True(Application.quitRequested);
+    }
+
+    [Fact]
+    public void BadConsoleCommandsAnswerWithTheirErrorAndUnknownOnesDoNothing()
+    {
+        Game.Host("chatter", "secret");
+        var ask = Console();
+        var few = ask("additem chatter 2 12");
+        Assert.Equal(("Invalid argument count", (short)ConsoleColor.Red), (few.message, few.c));
+        Assert.Equal("Syntax error", ask("additem chatter two 12 5").message);
+        Assert.Equal("Syntax error", ask("additem nobody 2 12 5").message);
+        Assert.Equal("Syntax error", ask("additem 9 2 12 5").message);
+        Assert.Equal("Not enough arguments", ask("say").message);
+        Assert.Equal("Unknown command", ask("help dance").message);
+        Assert.Equal("0: chatter", ask("PLAYING").message);
+        Assert.Null(ask("dance"));
+        Assert.False(Application.quitRequested);
+    }
+}
