@@ -180,7 +180,7 @@ public class PlayTests : IDisposable
     [Fact]
     public void ProjectilesHurtAMobThatFlashesShowsTheDamageAndGivesXpThenDiesAndDrops()
     {
-        var s = Host("hunter");
+        var s = Host("hunter", 2);
         var st = s.Player.GetComponent<PlayerStats>();
         Equip(s, Bow);
         Scene.Set(s.Player.GetComponent<PlayerShooting>(), "r", new System.Random(3));
@@ -205,21 +205,210 @@ public class PlayTests : IDisposable
         Game.Frames(60);
         Assert.True(ind == null);
 
-        Assert.True(Game.Until(() => mob.IsDead, 20));
+        // The killing hit gives its own XP and the kill XP to the top damager
+        int before = 0;
+        Assert.True(Game.Until(() => { if (mob.IsDead) return true; before = TotalXp(st); return false; }, 20));
         Input.SetKey(KeyCode.Mouse0, false);
+        Assert.Equal(before + 2, TotalXp(st));
         Assert.Equal(0, ms.currentHp);
-        int hits = mob.GetComponent<Animator>().triggers.Count(t => t == "Hit");
-        Assert.Equal(xp0 + hits + 1, TotalXp(st));
         var dealt = (Dictionary<GameObject, int>)Scene.Read(mob.GetComponent<MobDamageHandler>(), "damageDealt");
         Assert.Equal(30, dealt[s.Player]);
-        var coins = All<GroundCoin>();
-        Assert.All(coins, c => Assert.Equal(GroundCoin.CoinType.Copper, c.type));
-        Assert.InRange(coins.Sum(c => c.item.amount), coins.Length == 0 ? 0 : 5, 24);
-        Assert.All(All<GroundItem>().Except(coins), g => Assert.Contains((g.item.type, g.item.baseItemID),
-            new[] { (Item.ItemType.MobDrop, 11), (Item.ItemType.Equip, 0), (Item.ItemType.Equip, 1) }));
+        // With this seed the drop rolls give 20 copper (5 to 24, all copper) and the worm tail (70 %)
+        var coin = All<GroundCoin>().Single();
+        Assert.Equal((GroundCoin.CoinType.Copper, 20), (coin.type, coin.item.amount));
+        Assert.Equal("Worm Tail", All<GroundItem>().Single(g => g != coin).item.name);
         Game.Frames(30);
         Assert.InRange(sprite.color.a, 0.1f, 0.9f);
         Assert.True(Game.Until(() => mob == null, 1));
+        Assert.Empty(PlayerLoop.Errors);
+    }
+
+    [Fact]
+    public void SpawnersKeepTheirMobsThatRoamAndShootNearbyPlayersWhoseArmourSoftensTheHits()
+    {
+        var s = Host("ranger");
+        Assert.True(Game.Until(() => All<MobMovement>().Length == 3, 20));
+        var spawner = All<MobSpawner>().Single();
+        Assert.Equal(3, spawner.curMobsSpawned);
+        Game.Frames(300);
+        Assert.Equal(3, All<MobMovement>().Length);
+
+        // Roaming: moving and pausing, near the spawner
+        var seen = new HashSet<(MobMovement, bool)>();
+        var mobs = All<MobMovement>();
+        var from = mobs.Select(m => m.transform.position).ToArray();
+        for (int i = 0; i < 600; i++)
+        {
+            Game.Frames(1);
+            foreach (var m in mobs)
+            {
+                seen.Add((m, m.GetComponent<Animator>().GetBool("Moving")));
+                Assert.InRange(Vector3.Distance(m.transform.position, spawner.transform.position), 0f, spawner.roamRadius * 1.42f);
+            }
+        }
+        Assert.Contains(mobs, m => seen.Contains((m, true)) && seen.Contains((m, false)));
+        Assert.Contains(mobs, m => m.transform.position != from[Array.IndexOf(mobs, m)]);
+
+        // Knockback pushes away from the hit position
+        var pushed = All<MobMovement>().Last();
+        pushed.StopMovement();
+        Vector3 at = pushed.transform.position;
+        pushed.Knockback(at + new Vector3(-1, 0), 10);
+        Game.Frames(30);
+        Assert.InRange(pushed.transform.position.x - at.x, 0.9f, 1.1f);
+
+        // A mob within 7 units shoots at the player every 0.5 to 1.5 s; the vest's 2 defence softens each hit
+        Equip(s, ItemHandler.GetItem(Item.ItemType.Equip, 1));
+        var st = s.Player.GetComponent<PlayerStats>();
+        var shooter = StillMob(s, new Vector3(-5, 0));
+        Assert.True(Game.Until(() => st.currentHp == st.maxHp, 5));
+        var shots = new List<float>();
+        var known = new HashSet<Projectile>();
+        bool hit = false;
+        for (int i = 0; i < 360; i++)
+        {
+            Game.Frames(1);
+            foreach (var pr in All<Projectile>().Where(x => x.shotFrom == shooter.gameObject && known.Add(x))) shots.Add(Time.time);
+            if (!hit && st.currentHp < st.maxHp)
+            {
+                hit = true;
+                Assert.Equal(st.maxHp - 3, st.currentHp);
+                Assert.Contains(All<Indicator>(), x => Text(x.gameObject) == "-3HP" && x.transform.position.x < shooter.transform.position.x - 2);
+                Assert.Same(Scene.Read(s.Player.GetComponent<PlayerEffects>(), "outlineMaterial"),
+                    s.Player.transform.Find("PlayerSprite").GetComponent<SpriteRenderer>().sharedMaterial);
+            }
+        }
+        Assert.True(hit);
+        Assert.InRange(shots.Count, 3, 8);
+        for (int i = 1; i < shots.Count; i++) Assert.InRange(shots[i] - shots[i - 1], 0.49f, 1.52f);
+        Assert.Empty(PlayerLoop.Errors);
+    }
+
+    [Fact]
+    public void XpFillsLevelsOfTwentyTimesTheLevelCarryingOverAndTheServerRegeneratesHpAndMp()
+    {
+        var s = Host("leveller");
+        var p = s.Player;
+        var st = p.GetComponent<PlayerStats>();
+        var particles = p.GetComponentInChildren<ParticleSystem>();
+        var sound = p.transform.Find("LevelUpSound").GetComponent<AudioSource>();
+
+        st.ReceiveXp(15, p.transform.position);
+        Assert.Equal((1, 15, 0, 0), (st.currentLevel, st.currentXp, particles.playCount, sound.playCount));
+        st.ReceiveXp(5 + 40 + 60 + 7, p.transform.position);
+        Assert.Equal((4, 7, 1, 1), (st.currentLevel, st.currentXp, particles.playCount, sound.playCount));
+        Game.Frames(1);
+        Assert.Contains(All<Indicator>(), x => Text(x.gameObject) == "+112XP");
+        Assert.Equal("7/80", s.Get<TextMeshProUGUI>("XpText").text);
+        Assert.Equal("4", s.Get<TextMeshProUGUI>("LevelText").text);
+
+        // 5 HP and 5 MP every 2 s, up to the maxima
+        p.GetComponent<PlayerCombat>().TakeDamage(p, 12);
+        st.currentMp = 97;
+        Assert.Equal(88, st.currentHp);
+        Assert.True(Game.Until(() => st.currentHp == 93, 2.05f));
+        Assert.Equal(100, st.currentMp);
+        Assert.False(Game.Until(() => st.currentHp != 93, 1.9f));
+        Assert.True(Game.Until(() => st.currentHp == 98, 0.2f));
+        Assert.True(Game.Until(() => st.currentHp == 100, 2.05f));
+        Game.Frames(150);
+        Assert.Equal((100, 100), (st.currentHp, st.currentMp));
+        Assert.Empty(PlayerLoop.Errors);
+    }
+
+    static Item Tail(int amount)
+    {
+        var i = ItemHandler.GetItem(Item.ItemType.MobDrop, 11);
+        i.amount = amount;
+        return i;
+    }
+
+    static void PickUp(Component g)
+    {
+        Aim(g.transform.position);
+        Game.Frames(1);
+        Press(KeyCode.E);
+    }
+
+    [Fact]
+    public void EPicksUpTheHoveredItemOrCoinInReachAndGroundItemsFadeBeforeTheyVanish()
+    {
+        var s = Host("picker");
+        var sound = s.Player.transform.Find("PickupSound").GetComponent<AudioSource>();
+        var tail = Drop<GroundItem>(s, s.GroundItemPrefab, new Vector2(2, 0), g => g.item = Tail(3));
+        var label = tail.transform.Find("GroundItemLabel").GetComponent<TextMeshPro>();
+        var sprite = tail.transform.Find("GroundItemSprite").GetComponent<SpriteRenderer>();
+        Aim(tail.transform.position);
+        Game.Frames(1);
+        Assert.True(label.enabled);
+        Assert.Equal("3", label.text);
+        Assert.Same(Scene.Read(tail, "outlineMaterial"), sprite.sharedMaterial);
+        Press(KeyCode.E);
+        Assert.True(tail == null);
+        Assert.Equal(3, Inventory(s)["0"].amount);
+        Assert.Equal(1, sound.playCount);
+
+        var coin = Drop<GroundCoin>(s, s.GroundCoinPrefab, new Vector2(0, 2), c => c.SpawnAsSilver(2));
+        PickUp(coin);
+        Assert.True(coin == null);
+        Assert.Equal(200, s.Player.GetComponent<PlayerInventory>().coins);
+        Game.Frames(1);
+        Assert.Equal("2", s.Get<TextMeshProUGUI>("SilverCoinsText").text);
+        Assert.Equal(2, sound.playCount);
+
+        // Out of reach: no outline, E does nothing; after 15 s it fades, after 20 s it is gone
+        var far = Drop<GroundItem>(s, s.GroundItemPrefab, new Vector2(4, 0), g => g.item = Tail(1));
+        var farSprite = far.transform.GetChild(0).GetComponent<SpriteRenderer>();
+        PickUp(far);
+        Assert.False(far.transform.Find("GroundItemLabel").GetComponent<TextMeshPro>().enabled);
+        Assert.True(far != null);
+        Assert.False(Game.Until(() => farSprite.color.a < 1, 14.5f));
+        Assert.True(Game.Until(() => farSprite.color.a < 1, 2));
+        Assert.True(Game.Until(() => far == null, 4.5f));
+        Assert.Empty(PlayerLoop.Errors);
+    }
+
+    static CharacterInformation Character(string user)
+    {
+        var account = MongoDBConnector.Instance.FindDocument<AccountInformation>("accounts", a => a.username == user);
+        return MongoDBConnector.Instance.FindDocument<CharacterInformation>("characters", c => c.identifier == account.identifier);
+    }
+
+    [Fact]
+    public void YSavesAtOnceTheServerSavesEveryFifteenSecondsAndLoggingInAgainRestores()
+    {
+        var s = Host("saver");
+        var p = s.Player;
+        Hold(30, KeyCode.D);
+        Game.Frames(1);
+        Equip(s, Bow);
+        p.GetComponent<PlayerInventory>().AddItem(Tail(5));
+        PickUp(Drop<GroundCoin>(s, s.GroundCoinPrefab, new Vector2(0, 2), c => c.SpawnAsGold(1)));
+        p.GetComponent<PlayerStats>().ReceiveXp(25, p.transform.position);
+        Press(KeyCode.Y);
+
+        var c = Character("saver");
+        Vector3 at = p.transform.position;
+        Assert.Equal((at.x, at.y, 10000, 2, 5), (c.positionX, c.positionY, c.coins, c.currentLevel, c.xp));
+        Assert.Equal(0, c.equipped["4"].baseItemID);
+        Assert.Equal(5, c.inventory.Values.Single().amount);
+
+        Game.Reset();
+        s = Game.Host("saver", "pw");
+        p = s.Player;
+        Assert.Equal(at, p.transform.position);
+        var st = p.GetComponent<PlayerStats>();
+        var inv = p.GetComponent<PlayerInventory>();
+        Assert.Equal((10000, 2, 5), (inv.coins, st.currentLevel, st.currentXp));
+        Assert.Equal(0, inv.GetEquippedItem(Item.SlotEquipable.Mainhand, out bool has).baseItemID);
+        Assert.True(has);
+        Assert.Equal((11, 5), (Inventory(s).Values.Single().baseItemID, Inventory(s).Values.Single().amount));
+
+        Hold(30, KeyCode.W);
+        Game.Frames(1);
+        float y = p.transform.position.y;
+        Assert.NotEqual(y, Character("saver").positionY);
+        Assert.True(Game.Until(() => Character("saver").positionY == y, 15.5f));
         Assert.Empty(PlayerLoop.Errors);
     }
 }
