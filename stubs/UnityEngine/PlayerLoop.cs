@@ -182,7 +182,6 @@ namespace UnityEngine
         /// <summary>go's activity in the hierarchy changed: enable or disable it and its active children.</summary>
         internal static void Propagate(GameObject go, bool active)
         {
-            if (!go.m_ActiveSelf) return;
             foreach (Component c in go.m_Components.ToArray())
             {
                 if (!(c is Behaviour b)) continue;
@@ -193,7 +192,8 @@ namespace UnityEngine
                     if (b is MonoBehaviour m) m.StopAllCoroutines();
                 }
             }
-            foreach (Transform child in go.transform.m_Children.ToArray()) Propagate(child.m_GameObject, active);
+            foreach (Transform child in go.transform.m_Children.ToArray())
+                if (child.m_GameObject.m_ActiveSelf) Propagate(child.m_GameObject, active);
         }
 
         static void RunStarts()
