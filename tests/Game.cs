@@ -47,11 +47,12 @@ public static class Game
         return true;
     }
 
-    /// <summary>Logs in as the host with the given account, registering it first if needed.</summary>
-    public static Scene Host(string user = "alice", string password = "secret")
+    /// <summary>Logs in as the host with the given account, registering it first if needed; before may change the scene first.</summary>
+    public static Scene Host(string user = "alice", string password = "secret", Action<Scene> before = null)
     {
         Account(user, password);
         var scene = Start();
+        before?.Invoke(scene);
         scene.TypeLogin(user, password);
         scene.Click("Host");
         if (!Until(() => scene.Player != null)) throw new TimeoutException("host player did not spawn");
