@@ -130,6 +130,10 @@ public class PlayTests : IDisposable
         Assert.True(move.dashing);
         Assert.True(Game.Until(() => !move.dashing, 1));
         Assert.InRange(p.position.x - a.x, -3.2f, -2f);
+        Press(KeyCode.Mouse1);
+        Game.Frames(13);
+        Press(KeyCode.A);
+        Assert.False(move.dashing);
 
         // Space starts and stops the stopwatch shown as "Time: ..."
         Press(KeyCode.Space);
@@ -409,6 +413,107 @@ public class PlayTests : IDisposable
         float y = p.transform.position.y;
         Assert.NotEqual(y, Character("saver").positionY);
         Assert.True(Game.Until(() => Character("saver").positionY == y, 15.5f));
+        Assert.Empty(PlayerLoop.Errors);
+    }
+
+    [Fact]
+    public void NoShotStartsOverTheHudWhileDraggingAnItemOrWhileDashing()
+    {
+        var s = Host("gunner");
+        var p = s.Player;
+        var fired = p.transform.Find("WeaponParent/Weapon").GetComponent<Animator>().triggers;
+        Equip(s, Bow);
+        p.GetComponent<PlayerInventory>().AddItem(Tail(1));
+        Game.Frames(2);
+        Aim(p.transform.position + new Vector3(4, 0));
+        var e = new PointerEventData(EventSystem.current);
+        s.UI.OnPointerEnter(e);
+        Hold(20, KeyCode.Mouse0);
+        Assert.Empty(fired);
+        s.UI.OnPointerExit(e);
+
+        // A press that began outside keeps firing over the HUD
+        Game.Frames(1);
+        Input.SetKey(KeyCode.Mouse0, true);
+        Game.Frames(1);
+        s.UI.OnPointerEnter(e);
+        Hold(35, KeyCode.Mouse0);
+        s.UI.OnPointerExit(e);
+        Assert.Equal(2, fired.Count);
+
+        // Dragging the tail out of its slot
+        var slot = s["InventorySlots"].GetComponentsInChildren<InventorySlot>().First(x => x.slotNumber == 0);
+        s.UI.OnPointerEnter(e);
+        slot.OnPointerEnter(e);
+        slot.OnPointerDown(e);
+        Input.mousePosition += new Vector3(100, 0);
+        Game.Frames(3);
+        slot.OnPointerExit(e);
+        s.UI.OnPointerExit(e);
+        Assert.True(p.GetComponent<PlayerUIHandler>().draggingItem);
+        Hold(40, KeyCode.Mouse0);
+        Assert.Equal(2, fired.Count);
+        slot.OnPointerUp(e);
+
+        // Dashing
+        Input.SetKey(KeyCode.D, true);
+        Press(KeyCode.Mouse1);
+        Hold(20, KeyCode.Mouse0);
+        Assert.True(p.GetComponent<PlayerMovement>().dashing);
+        Assert.Equal(2, fired.Count);
+        Input.SetKey(KeyCode.D, false);
+        Assert.Empty(PlayerLoop.Errors);
+    }
+
+    [Fact]
+    public void DefenceAboveTheDamageTakesNoHpAndADashingPlayerIsNotHit()
+    {
+        var s = Host("tank");
+        var p = s.Player;
+        var vest = ItemHandler.GetItem(Item.ItemType.Equip, 1);
+        vest.stats.defenseStat = 10;
+        Equip(s, vest);
+        Assert.True(Game.Until(() => All<MobCombat>().Length > 0, 10));
+        var gun = All<MobCombat>()[0].GetComponent<Shooting>();
+        Projectile Fire()
+        {
+            var before = All<Projectile>();
+            gun.ShootProjectile(p.transform.position + new Vector3(3, 0), new Vector2(-1, 0), 8, 0, 5, Projectile.HitFlags.Players);
+            return All<Projectile>().Except(before).Single();
+        }
+
+        var shot = Fire();
+        Assert.True(Game.Until(() => shot.GetComponent<Rigidbody2D>().velocity == Vector2.zero, 1));
+        Assert.Equal(100, p.GetComponent<PlayerStats>().currentHp);
+        Assert.DoesNotContain(All<Indicator>(), x => Text(x.gameObject).StartsWith("-"));
+        Assert.Same(Scene.Read(p.GetComponent<PlayerEffects>(), "outlineMaterial"),
+            p.transform.Find("PlayerSprite").GetComponent<SpriteRenderer>().sharedMaterial);
+
+        Game.Frames(30);
+        Input.SetKey(KeyCode.D, true);
+        Press(KeyCode.Mouse1);
+        Input.SetKey(KeyCode.D, false);
+        shot = Fire();
+        Game.Frames(30);
+        Assert.True(shot.transform.position.x < p.transform.position.x - 1);
+        Assert.NotEqual(Vector2.zero, shot.GetComponent<Rigidbody2D>().velocity);
+        Assert.Empty(PlayerLoop.Errors);
+    }
+
+    [Fact]
+    public void StacksSpillIntoTheNextSlotAndAFullInventoryLeavesTheItemOnTheGround()
+    {
+        var s = Host("hoarder");
+        var inv = s.Player.GetComponent<PlayerInventory>();
+        inv.AddItem(Tail(60));
+        PickUp(Drop<GroundItem>(s, s.GroundItemPrefab, new Vector2(2, 0), g => g.item = Tail(10)));
+        Assert.Equal((64, 6), (Inventory(s)["0"].amount, Inventory(s)["1"].amount));
+
+        for (int i = 2; i < 20; i++) Assert.True(inv.AddItem(Bow));
+        var bow = Drop<GroundItem>(s, s.GroundItemPrefab, new Vector2(2, 0), g => g.item = Bow);
+        PickUp(bow);
+        Assert.True(bow != null);
+        Assert.Equal(2, s.Player.transform.Find("PickupSound").GetComponent<AudioSource>().playCount);
         Assert.Empty(PlayerLoop.Errors);
     }
 }
