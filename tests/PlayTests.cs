@@ -113,6 +113,7 @@ public class PlayTests : IDisposable
 
         // Right click while D is held dashes right; another right click during the dash does nothing
         Input.SetKey(KeyCode.D, true);
+        float t0 = Time.time;
         Press(KeyCode.Mouse1);
         Assert.True(move.dashing);
         Game.Frames(10);
@@ -120,6 +121,7 @@ public class PlayTests : IDisposable
         Assert.Single(anim.triggers, "Dash");
         Input.SetKey(KeyCode.D, false);
         Assert.True(Game.Until(() => !move.dashing, 1));
+        Assert.InRange(Time.time, 0.7f + t0, 0.75f + t0); // 35 physics steps and one more
         Game.Frames(2);
 
         // A right click without a direction, then A within 0.2 s: dashes left with no key held after
@@ -206,6 +208,8 @@ public class PlayTests : IDisposable
         Assert.Contains(All<Indicator>(), i => Text(i.gameObject) == "+1XP");
         Assert.Equal(Vector2.zero, shot.GetComponent<Rigidbody2D>().velocity);
         Assert.Contains("Hit", shot.GetComponent<Animator>().triggers);
+        var tracked = (Dictionary<Guid, Projectile>)Scene.Read(s.Player.GetComponent<Shooting>(), "spawnedProjectiles");
+        Assert.False(tracked.ContainsKey(shot.guid)); // the observers were told where it hit
         Game.Frames(60);
         Assert.True(ind == null);
 
