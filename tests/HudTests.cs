@@ -194,7 +194,7 @@ public class HudTests : IDisposable
         Assert.False(s.UI.doingDrag);
         Point(106, 104);
         Game.Frames(1);
-        Assert.True(s.UI.doingDrag);
+        Assert.True(s.UI.doingDrag && s.Player.GetComponent<PlayerUIHandler>().draggingItem);
         Assert.False(SlotImage(tails).enabled);
         var display = s.Get<Image>("DragDisplayImage");
         Assert.Same(SlotImage(tails).sprite, display.sprite);
@@ -244,16 +244,25 @@ public class HudTests : IDisposable
         Assert.Equal("Wooden Bow", Slot(s, 0).currentItem.name);
         Assert.False(weapon.enabled);
         weaponSlot.OnPointerExit(Ev);
+        Slot(s, 0).OnPointerEnter(Ev);
+        Press(KeyCode.Mouse0);
+        Game.Until(() => false, 0.25f);
+        Press(KeyCode.Mouse0);
+        Assert.False(weaponSlot.currentItem.isItem);
+        Slot(s, 0).OnPointerExit(Ev);
 
-        // On the server, 1 drops the last slot, whose item moves to a free one.
+        // On the server, 1 drops the last slot, whose item moves to a free one, but not below the items held.
         inv.CmdSwapInventorySlot(0, 19, DraggingItem.WindowType.Inventory, DraggingItem.WindowType.Inventory);
         Press(KeyCode.Alpha1);
         Game.Frames(2);
         Assert.Equal(19, inv.inventorySlots);
         Assert.Equal(19, grid.childCount);
         Assert.Equal("Wooden Bow", Slot(s, 0).currentItem.name);
-        inv.ResizeInventory(1);
-        Assert.Equal(19, inv.inventorySlots);
+        for (int i = 0; i < 18; i++) Press(KeyCode.Alpha1);
+        Game.Frames(1);
+        Assert.Equal(2, inv.inventorySlots);
+        Assert.Equal(2, grid.childCount);
+        Assert.Equal("5", Slot(s, 1).GetComponentInChildren<TextMeshProUGUI>().text);
         Assert.Empty(PlayerLoop.Errors);
     }
 
