@@ -329,7 +329,6 @@ public class HudTests : IDisposable
     [Fact]
     public void DescriptionWrapsAt17LettersPairsStatsWithModifiersAndColoursRequirements()
     {
-        Game.Reset();
         var player = new GameObject("Reader").AddComponent<PlayerStats>();
         player.playerClass = Class.NoClass;
         player.currentLevel = 2;
