@@ -18,7 +18,7 @@ public class DatabaseTests
     /// <summary>Builds the scene, starts the server, runs <paramref name="frames"/> frames, then stops and clears it.</summary>
     static void WithServer(int frames, Action<Scene> test)
     {
-        PlayerLoop.Reset();
+        Game.Reset();
         var scene = Scene.Build();
         try
         {
@@ -29,7 +29,7 @@ public class DatabaseTests
         finally
         {
             if (NetworkServer.active) scene.Manager.StopServer();
-            PlayerLoop.Reset();
+            Game.Reset();
         }
     }
 
