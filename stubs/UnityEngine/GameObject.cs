@@ -45,9 +45,8 @@ namespace UnityEngine
         {
             if (m_ActiveSelf == value) return;
             bool was = activeInHierarchy;
-            if (was && !value) PlayerLoop.Propagate(this, false); // walked while still active, so OnDisable reaches the children
             m_ActiveSelf = value;
-            if (!was && activeInHierarchy) PlayerLoop.Propagate(this, true);
+            if (was != activeInHierarchy) PlayerLoop.Propagate(this, !was);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
