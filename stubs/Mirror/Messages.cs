@@ -22,22 +22,15 @@ namespace Mirror
 
         public NetworkWriter() { w = new BinaryWriter(stream); }
 
-        public int Length => (int)stream.Length;
         public byte[] ToArray() { w.Flush(); return stream.ToArray(); }
 
-        public void WriteByte(byte value) => w.Write(value);
         public void WriteBoolean(bool value) => w.Write(value);
         public void WriteInt16(short value) => w.Write(value);
-        public void WriteUInt16(ushort value) => w.Write(value);
         public void WriteInt32(int value) => w.Write(value);
-        public void WriteUInt32(uint value) => w.Write(value);
         public void WriteInt64(long value) => w.Write(value);
-        public void WriteUInt64(ulong value) => w.Write(value);
         public void WriteSingle(float value) => w.Write(value);
-        public void WriteDouble(double value) => w.Write(value);
         public void WriteGuid(Guid value) => w.Write(value.ToByteArray());
         public void WriteVector2(Vector2 value) { w.Write(value.x); w.Write(value.y); }
-        public void WriteVector3(Vector3 value) { w.Write(value.x); w.Write(value.y); w.Write(value.z); }
 
         /// <summary>Variable-length unsigned integer, 7 bits a byte.</summary>
         public void WritePackedUInt32(uint value)
@@ -67,24 +60,15 @@ namespace Mirror
 
         public NetworkReader(byte[] buffer) { r = new BinaryReader(new MemoryStream(buffer)); }
 
-        public int Position => (int)r.BaseStream.Position;
-        public int Length => (int)r.BaseStream.Length;
-
-        public byte ReadByte() => r.ReadByte();
         public bool ReadBoolean() => r.ReadBoolean();
         public short ReadInt16() => r.ReadInt16();
-        public ushort ReadUInt16() => r.ReadUInt16();
         public int ReadInt32() => r.ReadInt32();
-        public uint ReadUInt32() => r.ReadUInt32();
         public long ReadInt64() => r.ReadInt64();
-        public ulong ReadUInt64() => r.ReadUInt64();
         public float ReadSingle() => r.ReadSingle();
-        public double ReadDouble() => r.ReadDouble();
         public Guid ReadGuid() => new Guid(ReadBytes(16));
         public Vector2 ReadVector2() => new Vector2(r.ReadSingle(), r.ReadSingle());
-        public Vector3 ReadVector3() => new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
 
-        public byte[] ReadBytes(int count)
+        byte[] ReadBytes(int count)
         {
             byte[] bytes = r.ReadBytes(count);
             if (bytes.Length != count) throw new EndOfStreamException("ReadBytes out of range");

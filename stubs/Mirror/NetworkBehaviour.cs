@@ -25,10 +25,7 @@ namespace Mirror
         public bool isServer => netIdentity != null && netIdentity.isServer;
         public bool isClient => netIdentity != null && netIdentity.isClient;
         public bool isLocalPlayer => netIdentity != null && netIdentity.isLocalPlayer;
-        public bool hasAuthority => netIdentity != null && netIdentity.hasAuthority;
-        public uint netId => netIdentity != null ? netIdentity.netId : 0;
         public NetworkConnectionToClient connectionToClient => netIdentity?.connectionToClient;
-        public NetworkConnection connectionToServer => netIdentity?.connectionToServer;
 
         public virtual void OnStartServer() { }
         public virtual void OnStopServer() { }

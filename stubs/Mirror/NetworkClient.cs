@@ -17,7 +17,6 @@ namespace Mirror
         public static bool active => state == ConnectState.Connecting || state == ConnectState.Connected;
         public static bool isConnected => state == ConnectState.Connected;
         public static NetworkConnection connection { get; private set; }
-        public static bool isLocalClient => connection != null && connection.isLocal;
 
         static readonly Dictionary<int, MessageHandler> handlers = new Dictionary<int, MessageHandler>();
         static NetEventQueue events = new NetEventQueue();

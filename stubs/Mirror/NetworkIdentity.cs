@@ -18,9 +18,7 @@ namespace Mirror
         public bool isServer { get; internal set; }
         public bool isClient { get; internal set; }
         public bool isLocalPlayer { get; internal set; }
-        public bool hasAuthority { get; internal set; }
         public NetworkConnectionToClient connectionToClient { get; internal set; }
-        public NetworkConnection connectionToServer { get; internal set; }
         /// <summary>The ready connections that see this object, by connectionId.</summary>
         public Dictionary<int, NetworkConnection> observers = new Dictionary<int, NetworkConnection>();
 
@@ -61,7 +59,6 @@ namespace Mirror
             if (clientStarted) return;
             clientStarted = true;
             isClient = true;
-            if (connectionToServer == null) connectionToServer = NetworkClient.connection;
             Each(b => b.OnStartClient(), "OnStartClient");
             if (isLocalPlayer) Each(b => b.OnStartLocalPlayer(), "OnStartLocalPlayer");
         }

@@ -143,7 +143,6 @@ namespace Mirror
             identity.netId = nextNetId++;
             identity.isServer = true;
             if (ownerConnection is NetworkConnectionToClient owner) identity.connectionToClient = owner;
-            if (identity.connectionToClient != null && identity.connectionToClient == localConnection) identity.hasAuthority = true;
             NetworkIdentity.spawned[identity.netId] = identity;
             foreach (NetworkConnectionToClient conn in connections.Values)
                 if (conn.isReady) identity.observers[conn.connectionId] = conn;
@@ -168,8 +167,6 @@ namespace Mirror
             if (conn == localConnection)
             {
                 identity.isLocalPlayer = true;
-                identity.hasAuthority = true;
-                identity.connectionToServer = localConnection.localPeer;
                 ClientScene.localPlayer = identity;
             }
             SetClientReady(conn);
@@ -207,12 +204,6 @@ namespace Mirror
                     Destroy(identity.gameObject);
             if (conn.identity != null) Destroy(conn.identity.gameObject);
             conn.identity = null;
-        }
-
-        public static void DisconnectAll()
-        {
-            foreach (NetworkConnectionToClient conn in connections.Values.ToList())
-                conn.Disconnect();
         }
 
         /// <summary>Stops listening, closes every connection (the host's own client gets its

@@ -1,44 +1,15 @@
-// Stand-in for Mirror: SyncList and SyncDictionary. Not replicated; the Callback event fires on every
-// change, on the side that makes it (as old Mirror does on the server and on a host).
+// Stand-in for Mirror: SyncList and SyncDictionary. Not replicated; the dictionary's Callback event
+// fires on every change, on the side that makes it (as old Mirror does on the server and on a host).
+// src/ declares a SyncList subclass but never uses one, so SyncList holds only what it overrides.
 using System.Collections;
 using System.Collections.Generic;
 
 namespace Mirror
 {
-    public class SyncList<T> : IList<T>
+    public class SyncList<T>
     {
-        public enum Operation { OP_ADD, OP_CLEAR, OP_INSERT, OP_REMOVEAT, OP_SET }
-        public delegate void SyncListChanged(Operation op, int itemIndex, T item);
-        public event SyncListChanged Callback;
-
-        readonly List<T> objects = new List<T>();
-
         public virtual void SerializeItem(NetworkWriter writer, T item) { }
         public virtual T DeserializeItem(NetworkReader reader) => default;
-
-        public int Count => objects.Count;
-        public bool IsReadOnly => false;
-        public T this[int index]
-        {
-            get => objects[index];
-            set { objects[index] = value; Callback?.Invoke(Operation.OP_SET, index, value); }
-        }
-        public void Add(T item) { objects.Add(item); Callback?.Invoke(Operation.OP_ADD, objects.Count - 1, item); }
-        public void Insert(int index, T item) { objects.Insert(index, item); Callback?.Invoke(Operation.OP_INSERT, index, item); }
-        public void RemoveAt(int index) { T item = objects[index]; objects.RemoveAt(index); Callback?.Invoke(Operation.OP_REMOVEAT, index, item); }
-        public bool Remove(T item)
-        {
-            int index = objects.IndexOf(item);
-            if (index < 0) return false;
-            RemoveAt(index);
-            return true;
-        }
-        public void Clear() { objects.Clear(); Callback?.Invoke(Operation.OP_CLEAR, 0, default); }
-        public int IndexOf(T item) => objects.IndexOf(item);
-        public bool Contains(T item) => objects.Contains(item);
-        public void CopyTo(T[] array, int arrayIndex) => objects.CopyTo(array, arrayIndex);
-        public IEnumerator<T> GetEnumerator() => objects.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => objects.GetEnumerator();
     }
 
     public class SyncDictionary<TKey, TValue> : IDictionary<TKey, TValue>
