@@ -49,6 +49,11 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
+            if (m_Destroyed || !m_GameObject.activeInHierarchy || m_GameObject.m_IsPrefab)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
+                return null;
+            }
             Coroutine c = new Coroutine(this, routine);
             m_Coroutines.Add(c);
             PlayerLoop.StartCoroutine(c);

@@ -146,6 +146,9 @@ namespace UnityEngine
             Time.time = Time.fixedTime = Time.deltaTime = 0f;
             Time.frameCount = 0;
             Input.Clear();
+            Screen.width = 1280;
+            Screen.height = 720;
+            Cursor.visible = true;
             Physics2D.Clear();
             EventSystems.EventSystem.current = null;
             Application.quitRequested = s_QuitCalled = false;
