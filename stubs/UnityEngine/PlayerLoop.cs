@@ -117,7 +117,7 @@ namespace UnityEngine
             RunStarts();
             Broadcast("Update");
             Resume(c => c.m_Wait == null ? c.m_WaitFrame < Time.frameCount
-                      : c.m_Wait is WaitForSeconds ? Time.time >= c.m_WaitUntil
+                      : c.m_Wait is WaitForSeconds ? Time.time >= c.m_WaitUntil && c.m_WaitFrame < Time.frameCount
                       : c.m_Wait is Coroutine w && w.m_Done);
             Broadcast("LateUpdate");
             GUI.BeginFrame();
