@@ -124,7 +124,7 @@ namespace Mirror
         }
 
         /// <summary>Disconnects and forgets the connection; the client is no longer active.</summary>
-        public static void Shutdown()
+        internal static void Shutdown()
         {
             Disconnect();
             connection = null;

@@ -24,7 +24,7 @@ namespace Mirror
 
         bool clientStarted;
 
-        public NetworkBehaviour[] NetworkBehaviours => GetComponentsInChildren<NetworkBehaviour>(true);
+        internal NetworkBehaviour[] NetworkBehaviours => GetComponentsInChildren<NetworkBehaviour>(true);
 
         // Runs after Instantiate has copied the prefab's values: those are the SyncVars' first values.
         void Awake() => TakeBaselines(true);

@@ -14,7 +14,7 @@ namespace Mirror
     {
         public static bool active { get; private set; }
         public static NetworkConnectionToClient localConnection { get; internal set; }
-        public static bool localClientActive => localConnection != null;
+        internal static bool localClientActive => localConnection != null;
         public static readonly Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
 
         static readonly Dictionary<int, MessageHandler> handlers = new Dictionary<int, MessageHandler>();
@@ -30,7 +30,7 @@ namespace Mirror
 
         /// <summary>Starts the server and accepts TCP clients on the port. If the port is taken the
         /// server still runs, for its own local client only.</summary>
-        public static void Listen(int port)
+        internal static void Listen(int port)
         {
             active = true;
             try
@@ -208,7 +208,7 @@ namespace Mirror
 
         /// <summary>Stops listening, closes every connection (the host's own client gets its
         /// disconnect), destroys the spawned objects and forgets everything but the handlers.</summary>
-        public static void Shutdown() => Shutdown(true);
+        internal static void Shutdown() => Shutdown(true);
 
         internal static void Shutdown(bool destroyObjects)
         {
