@@ -344,7 +344,7 @@ public class PlayTests : IDisposable
         PickUp(bow);
         Assert.Equal((true, 4), (bow != null, sound.playCount));
 
-        // Out of reach E does nothing; it fades after 15 s, is gone after 20 s
+        // Out of reach E does nothing; it fades after 15 s, gone after 20 s
         var far = Drop<GroundItem>(s, new Vector2(4, 0), g => g.item = Tail(1));
         var farSprite = Get<SpriteRenderer>(far, "GroundItemSprite");
         PickUp(far);
