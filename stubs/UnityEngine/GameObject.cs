@@ -9,7 +9,6 @@ namespace UnityEngine
         [NonSerialized] internal List<Component> m_Components = new List<Component>();
         [NonSerialized] internal bool m_ActiveSelf = true;
         [NonSerialized] internal bool m_IsPrefab;
-        [NonSerialized] internal long m_Order;
         [NonSerialized] string m_Tag = "Untagged";
         [NonSerialized] int m_Layer;
 

@@ -46,10 +46,9 @@ namespace UnityEngine
             Cloner.Instantiate(original, parent, true, position, rotation);
 
         /// <summary>First component of type T on an active scene object (prefabs are not in the scene).</summary>
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static Object FindObjectOfType(Type type)
+        public static T FindObjectOfType<T>() where T : Object
         {
-            foreach (Object o in FindAll(type)) return o;
+            foreach (Object o in FindAll(typeof(T))) return (T)o;
             return null;
         }
         public static T[] FindObjectsOfType<T>() where T : Object

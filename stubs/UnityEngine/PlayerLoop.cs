@@ -12,7 +12,7 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get; internal set; }
+        internal static float fixedTime;
         public static int frameCount { get; internal set; }
     }
 
@@ -51,7 +51,6 @@ namespace UnityEngine
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<(Object obj, float time)> s_DestroyQueue = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
-        static long s_Order;
         static bool s_Building, s_QuitCalled;
 
         /// <summary>Exceptions thrown by scripts: Unity logs them and goes on; so does this loop, keeping them here.</summary>
@@ -59,7 +58,6 @@ namespace UnityEngine
 
         internal static void Register(GameObject go)
         {
-            go.m_Order = ++s_Order;
             s_Objects.Add(go);
         }
         internal static void AddBehaviour(Behaviour b)
