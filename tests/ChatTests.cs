@@ -31,6 +31,7 @@ public class ChatTests : IDisposable
     public void ReturnOpensTheChatAndSendsTheTypedLineStampedByTheServer()
     {
         var s = Game.Host("chatter", "secret");
+        Game.Frames(1); // the HUD shown at Setup starts
         var panel = s.Get<SlideAwayChat>("ChatPanel");
         var input = s.Get<TMP_InputField>("ChatInput");
         s.Click("ChatSlideButton");
@@ -92,17 +93,33 @@ public class ChatTests : IDisposable
     }
 
     /// <summary>The admin tool: the host's own client connection sends ConsoleMessages and handles DebugMessages.</summary>
-    static Func<string, DebugMessage> Console()
+    delegate DebugMessage Ask(string command, float seconds = 2);
+
+    static Ask Console()
     {
         var answers = new System.Collections.Generic.List<DebugMessage>();
         NetworkClient.RegisterHandler<DebugMessage>((conn, m) => answers.Add(m), false);
-        return command =>
+        return (command, seconds) =>
         {
             answers.Clear();
             NetworkClient.Send(new ConsoleMessage { message = command });
-            Game.Frames(3);
+            Game.Until(() => answers.Count > 0, seconds, true);
             return answers.SingleOrDefault();
         };
+    }
+
+    [Fact]
+    public void AnAdminToolOverTcpIsAnsweredWithoutLoggingInAndRestartEndsTheServer()
+    {
+        using var server = new Game.ServerProcess();
+        Game.Start();
+        var ask = Console();
+        NetworkClient.Connect("localhost", 7777);
+        Assert.True(Game.Until(() => NetworkClient.isConnected, 10, true));
+        Assert.Equal("restart: Restarts the game server safely", ask("help restart", 30).message); // the server may still be loading its map
+        Assert.Equal("", ask("playing").message); // the admin's own connection never logged in
+        ask("restart");
+        Assert.True(Game.Until(() => !NetworkClient.isConnected, 10, true));
     }
 
     static int Held(Scene s, string item) =>

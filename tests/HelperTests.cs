@@ -13,8 +13,6 @@ public class HelperTests : IDisposable
     {
         var errors = PlayerLoop.Errors.ToList();
         Game.Reset();
-        Screen.width = 1280;
-        Screen.height = 720;
         Assert.Empty(errors);
     }
 
