@@ -41,10 +41,18 @@ public class ChatTests : IDisposable
         Press(KeyCode.Return);
         Assert.True(panel.open);
         Assert.Same(input, TMP_InputField.focused);
+        var group = s.Get<CanvasGroup>("ChatPanel");
+        var ui = s.Player.GetComponent<PlayerUIHandler>();
+        Assert.Equal((1f, true), (group.alpha, ui.editingText));
+        var at = s.Player.transform.position; // keys typed into the chat do not move the player
+        Input.SetKey(KeyCode.D, true);
+        Game.Frames(10);
+        Input.SetKey(KeyCode.D, false);
+        Assert.Equal(at, s.Player.transform.position);
         TMP_InputField.focused.text += "hello";
         Press(KeyCode.Return);
         Assert.Null(TMP_InputField.focused);
-        Assert.Equal("", input.text);
+        Assert.Equal(("", 0.7f, false), (input.text, group.alpha, ui.editingText));
         Assert.Equal(("hello", "chatter", 0), (s.Chat.messages[0].message, s.Chat.messages[0].senderName, s.Chat.messages[0].senderID));
         Assert.Equal(new[] { "<color=black>[chatter]:</color> hello" }, Lines(s));
 
@@ -52,7 +60,7 @@ public class ChatTests : IDisposable
         NetworkClient.Send(new Chat.ChatMessage { message = "hi", senderName = "mallory", senderID = 7 });
         Game.Frames(2);
         Assert.Equal(("hi", "chatter", 0), (s.Chat.messages[0].message, s.Chat.messages[0].senderName, s.Chat.messages[0].senderID));
-        Assert.Equal(2, s.Chat.messages.Count);
+        Assert.Equal((2, "Server"), (s.Chat.messages.Count, s.Chat.nameTranslationTable[0]));
     }
 
     [Fact]
@@ -82,16 +90,6 @@ public class ChatTests : IDisposable
         Assert.Equal(new[] { "m6", "m5", "m4", "m3" }, Shown());
     }
 
-    [Fact]
-    public void ADedicatedServerSpeaksAsSystem()
-    {
-        var s = Game.Start();
-        s.Click("Server");
-        s.Chat.SendMessage("restarting soon");
-        var m = s.Chat.messages.Single();
-        Assert.Equal(("restarting soon", "SYSTEM", 0), (m.message, m.senderName, m.senderID));
-    }
-
     /// <summary>The admin tool: the host's own client connection sends ConsoleMessages and handles DebugMessages.</summary>
     delegate DebugMessage Ask(string command, float seconds = 2);
 
@@ -118,6 +116,12 @@ public class ChatTests : IDisposable
         Assert.True(Game.Until(() => NetworkClient.isConnected, 10, true));
         Assert.Equal("restart: Restarts the game server safely", ask("help restart", 30).message); // the server may still be loading its map
         Assert.Equal("", ask("playing").message); // the admin's own connection never logged in
+
+        // say reaches every connection, the admin's too, from a server without a client as SYSTEM.
+        Chat.ChatMessage heard = null;
+        NetworkClient.RegisterHandler<Chat.ChatMessage>((c, m) => heard = m, false);
+        Assert.Equal("[Server]: restarting", ask("say restarting").message);
+        Assert.Equal(("restarting", "SYSTEM", 0), (heard.message, heard.senderName, heard.senderID));
         ask("restart");
         Assert.True(Game.Until(() => !NetworkClient.isConnected, 10, true));
     }

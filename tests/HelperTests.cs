@@ -76,6 +76,9 @@ public class HelperTests : IDisposable
         s.Camera.rect = new Rect(0, 0, 0.5f, 1);
         Game.Frames(1);
         Assert.Equal(2f, hud.scaleFactor);
+        hud.renderMode = RenderMode.ScreenSpaceOverlay; // the camera's viewport counts only for a camera canvas
+        Game.Frames(1);
+        Assert.Equal(4f, hud.scaleFactor);
     }
 
     [Fact]
