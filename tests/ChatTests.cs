@@ -68,7 +68,7 @@ public class ChatTests : IDisposable
     {
         var s = Game.Host("chatter", "secret");
         Press(KeyCode.Return);
-        Press(KeyCode.Return);
+        Press(KeyCode.Return); // an empty line is not sent
         Game.Frames(2);
         Assert.Empty(s.Chat.messages);
         for (int i = 1; i <= 102; i++) s.Chat.SendMessage("m" + i);
@@ -90,12 +90,12 @@ public class ChatTests : IDisposable
         Assert.Equal(new[] { "m6", "m5", "m4", "m3" }, Shown());
     }
 
-    /// <summary>The admin tool: the host's own client connection sends ConsoleMessages and handles DebugMessages.</summary>
+    /// <summary>The admin tool: this process's client connection sends ConsoleMessages and collects the DebugMessages.</summary>
     delegate DebugMessage Ask(string command, float seconds = 2);
 
     static Ask Console()
     {
-        var answers = new System.Collections.Generic.List<DebugMessage>();
+        var answers = new List<DebugMessage>();
         NetworkClient.RegisterHandler<DebugMessage>((conn, m) => answers.Add(m), false);
         return (command, seconds) =>
         {
@@ -127,7 +127,7 @@ public class ChatTests : IDisposable
     }
 
     static int Held(Scene s, string item) =>
-        ((System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<int, Item>>)Scene.Read(s.Player.GetComponent<PlayerInventory>(), "inventory"))
+        ((IEnumerable<KeyValuePair<int, Item>>)Scene.Read(s.Player.GetComponent<PlayerInventory>(), "inventory"))
         .Where(p => p.Value.isItem && p.Value.name == item).Sum(p => p.Value.amount);
 
     [Fact]
