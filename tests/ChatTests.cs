@@ -64,6 +64,24 @@ public class ChatTests : IDisposable
     }
 
     [Fact]
+    public void ARemoteClientsLineShowsOnlyWhenTheServerSendsItBackUnderItsConnection()
+    {
+        Game.Account("chatter", "secret");
+        using var server = new Game.ServerProcess();
+        var s = Game.Start();
+        s.TypeLogin("chatter", "secret");
+        s.Click("ConnectToServer");
+        Assert.True(server.WaitFor("OnServerAddPlayer"));
+        s.Chat.SendMessage("over tcp");
+        Assert.Empty(s.Chat.messages);
+        Assert.True(Game.Until(() => s.Chat.messages.Count == 1, 10, true));
+        var m = s.Chat.messages[0];
+        Assert.Equal(("over tcp", "chatter"), (m.message, m.senderName));
+        Assert.NotEqual(0, m.senderID);
+        Assert.Equal("chatter", s.Chat.nameTranslationTable[m.senderID]);
+    }
+
+    [Fact]
     public void ClientsKeepTheNewestHundredShowFourScrolledByTheButtonsAndSkipEmptyLines()
     {
         var s = Game.Host("chatter", "secret");
