@@ -108,19 +108,18 @@ public class HelperTests : IDisposable
     [Fact]
     public void OrbitCameraFollowsTheLocalPlayerTurnsAndZooms()
     {
-        Game.Account("chatter", "secret");
-        var s = Game.Start();
-        var rig = new GameObject("CameraRotator") { tag = "CameraRotator" };
-        var camLock = new GameObject("CameraLock");
-        camLock.transform.SetParent(rig.transform, false);
-        var cam = new GameObject("OrbitCamera");
-        cam.transform.SetParent(camLock.transform, false);
-        var prefab = s.PlayerPrefab.AddComponent<CameraFollow>();
-        prefab.zoomCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-        (prefab.startAngle, prefab.endAngle, prefab.dragSensitivityX) = (60, 10, 10);
-        s.TypeLogin("chatter", "secret");
-        s.Click("Host");
-        Assert.True(Game.Until(() => s.Player != null));
+        GameObject rig = null, camLock = null, cam = null;
+        var s = Game.Host("chatter", "secret", scene =>
+        {
+            rig = new GameObject("CameraRotator") { tag = "CameraRotator" };
+            camLock = new GameObject("CameraLock");
+            camLock.transform.SetParent(rig.transform, false);
+            cam = new GameObject("OrbitCamera");
+            cam.transform.SetParent(camLock.transform, false);
+            var follow = scene.PlayerPrefab.AddComponent<CameraFollow>();
+            follow.zoomCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+            (follow.startAngle, follow.endAngle, follow.dragSensitivityX) = (60, 10, 10);
+        });
 
         s.Player.transform.position = new Vector3(4, 1);
         Game.Frames(60);
