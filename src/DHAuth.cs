@@ -220,8 +220,12 @@ public class DHAuth : NetworkAuthenticator
 
     #region Client
 
+    /// <summary>
+    /// A new client has no key yet, even when the last one was kicked without stopping.
+    /// </summary>
     public override void OnStartClient()
     {
+        HasDH = false;
         NetworkClient.RegisterHandler<KeyMessage>(OnClientKey, false);
         NetworkClient.RegisterHandler<ResponseMessage>(OnClientResponse, false);
     }
