@@ -40,9 +40,9 @@ public class StartTests : IDisposable
     {
         using var server = new Game.ServerProcess();
         string user = "reg" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        var s = Game.Start();
         foreach (var answer in new[] { "Account created successfully", "Username is already taken" })
         {
-            var s = Game.Start(); // a new run of the game: the client keeps its old key after it disconnects
             s.TypeLogin(user, "pw");
             s.Click("RegisterAccount");
             Assert.True(Game.Until(() => s["AccountCreationPopup"].activeSelf, 10, true));
@@ -68,7 +68,7 @@ public class StartTests : IDisposable
         Assert.Equal("Wrong username or password, click to return to login.", Popup(s));
         Assert.False(NetworkClient.active);
 
-        s = Game.Start();
+        s.Click("DisablePopup");
         s.TypeLogin("bob", "secret");
         s.Click("ConnectToServer");
         Assert.True(server.WaitFor("OnServerAddPlayer"));
