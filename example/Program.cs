@@ -46,6 +46,7 @@ static class Program
             }
             PlayerLoop.RunFrame();
             ShowPending();
+            ShowMobs();
             var wait = frame * 1000 / 60 - clock.ElapsedMilliseconds;
             if (wait > 0) Thread.Sleep((int)wait);
         }
@@ -82,6 +83,16 @@ static class Program
             else
                 Console.Error.WriteLine("unknown key: " + parts[0]);
         }
+    }
+
+    static int mobs;
+
+    /// <summary>Prints "mobs: N" whenever the number of mobs in the world changes (they have no text of their own).</summary>
+    static void ShowMobs()
+    {
+        int n = UnityEngine.Object.FindObjectsOfType<MobStats>().Length;
+        if (n != mobs) Console.WriteLine("mobs: " + n);
+        mobs = n;
     }
 
     static readonly HashSet<TMP_Text> pending = new HashSet<TMP_Text>();
