@@ -250,6 +250,13 @@ public class PlayTests : IDisposable
             foreach (var m in mobs) seen.Add((m, m.GetComponent<Animator>().GetBool("Moving")));
         Assert.Contains(mobs, m => seen.Contains((m, true)) && seen.Contains((m, false)));
 
+        // Knockback pushes a mob away from the hit position
+        var from = mobs[0].transform.position;
+        mobs[0].StopMovement();
+        mobs[0].Knockback(from + new Vector3(1, 0), 10);
+        Game.Frames(5);
+        Assert.True(mobs[0].transform.position.x < from.x && mobs[0].transform.position.y == from.y);
+
         // A mob 5 units away shoots every 0.5 to 1.5 s; 2 defence softens each hit
         Equip(s, ItemHandler.GetItem(Item.ItemType.Equip, 1));
         var p = s.Player;
