@@ -8,12 +8,7 @@ using Xunit;
 /// <summary>Chat and the console commands an admin tool sends, with the host logged in.</summary>
 public class ChatTests : IDisposable
 {
-    public void Dispose()
-    {
-        var errors = PlayerLoop.Errors.ToList();
-        Game.Reset();
-        Assert.Empty(errors);
-    }
+    public void Dispose() => Game.End();
 
     static void Press(KeyCode key)
     {

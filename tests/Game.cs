@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 
@@ -24,6 +25,14 @@ public static class Game
     {
         Mirror.NetworkReset.Reset();
         PlayerLoop.Reset();
+    }
+
+    /// <summary>Resets as <see cref="Reset"/> does, failing the test if a script threw during it.</summary>
+    public static void End()
+    {
+        var errors = PlayerLoop.Errors.ToList();
+        Reset();
+        Xunit.Assert.Empty(errors);
     }
 
     public static void Frames(int n)

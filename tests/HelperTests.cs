@@ -9,12 +9,7 @@ using Object = UnityEngine.Object;
 /// <summary>Name tag and mob bar, rendering helpers, the 3D orbit camera and the value helpers.</summary>
 public class HelperTests : IDisposable
 {
-    public void Dispose()
-    {
-        var errors = PlayerLoop.Errors.ToList();
-        Game.Reset();
-        Assert.Empty(errors);
-    }
+    public void Dispose() => Game.End();
 
     static void Near(Vector3 expected, Vector3 actual, float within = 0.001f) =>
         Assert.True(Vector3.Distance(expected, actual) < within, $"expected {expected}, got {actual}");

@@ -11,12 +11,7 @@ using Object = UnityEngine.Object;
 /// <summary>Playing as the host, driven by input through the example's scene.</summary>
 public class PlayTests : IDisposable
 {
-    public void Dispose()
-    {
-        var errors = PlayerLoop.Errors.ToList();
-        Game.Reset();
-        Assert.Empty(errors);
-    }
+    public void Dispose() => Game.End();
 
     // Each test plays its own account, the world's randomness seeded
     static Scene Host(string user, int seed = 1)
