@@ -5,7 +5,6 @@ using System.Text;
 using Mirror;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
-using UnityEngine;
 using UnityEngine.Events;
 
 /// <summary>

@@ -28,22 +28,10 @@ namespace Mirror
             OnServerAuthenticated.Invoke(conn);
         }
 
-        protected void ServerReject(NetworkConnection conn)
-        {
-            conn.isAuthenticated = false;
-            conn.Disconnect();
-        }
-
         protected void ClientAccept(NetworkConnection conn)
         {
             conn.isAuthenticated = true;
             OnClientAuthenticated.Invoke(conn);
-        }
-
-        protected void ClientReject(NetworkConnection conn)
-        {
-            conn.isAuthenticated = false;
-            conn.Disconnect();
         }
     }
 }
