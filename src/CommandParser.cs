@@ -157,7 +157,7 @@ class CommandParser
                 int itemId = int.Parse(segments[3]);
                 int amount = int.Parse(segments[4]);
 
-                bool isNumber = System.Text.RegularExpressions.Regex.IsMatch(playerNameOrID, @"[0-9]");
+                bool isNumber = System.Text.RegularExpressions.Regex.IsMatch(playerNameOrID, @"^[0-9]+$");
 
                 PlayerInventory playerInventory = null;
                 Item item = ItemHandler.GetItem((Item.ItemType)type, itemId);

@@ -146,7 +146,7 @@ public class ChatTests : IDisposable
     [Fact]
     public void ConsoleCommandsRunAndAnswerTheAskingConnection()
     {
-        var s = Game.Host("chatter", "secret");
+        var s = Game.Host("bob2", "secret"); // a name holding a digit is still a name
         var ask = Console();
 
         var help = ask("help");
@@ -156,12 +156,12 @@ public class ChatTests : IDisposable
 
         var say = ask("say hi all");
         Assert.Equal(("[Server]: hi all", (short)ConsoleColor.Magenta), (say.message, say.c));
-        Assert.Equal(("hi all", "chatter"), (s.Chat.messages[0].message, s.Chat.messages[0].senderName));
+        Assert.Equal(("hi all", "bob2"), (s.Chat.messages[0].message, s.Chat.messages[0].senderName));
 
-        Assert.Equal("0: chatter", ask("playing").message);
+        Assert.Equal("0: bob2", ask("playing").message);
 
         int goo = Held(s, "Blue Goo"), bows = Held(s, "Wooden Bow");
-        Assert.Equal("Added Blue Goox5 to player: chatter", ask("additem chatter 2 12 5").message);
+        Assert.Equal("Added Blue Goox5 to player: bob2", ask("additem bob2 2 12 5").message);
         Assert.Equal("Added Wooden Bowx1 to player: 0", ask("additem 0 3 0 9").message);
         Assert.Equal((goo + 5, bows + 1), (Held(s, "Blue Goo"), Held(s, "Wooden Bow")));
 
