@@ -113,8 +113,8 @@ public class HudTests : IDisposable
 
         Assert.False(Cursor.visible);
         Cursor.visible = true;
-        GUI.Click("Hide Cursor");
-        Game.Frames(1);
+        Input.mousePosition = new Vector3(50, Screen.height - 150); // inside the Hide Cursor button, drawn from the top left
+        Press(KeyCode.Mouse0);
         Assert.False(Cursor.visible);
         Assert.Empty(PlayerLoop.Errors);
     }

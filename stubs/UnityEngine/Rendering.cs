@@ -156,23 +156,18 @@ namespace UnityEngine
         public string text { get; internal set; }
     }
 
-    /// <summary>Immediate-mode GUI: labels drawn this frame are kept; a button returns true once after the host clicks it.</summary>
+    /// <summary>Immediate-mode GUI: labels drawn this frame are kept; a button answers a left press inside it.</summary>
     public static class GUI
     {
         /// <summary>Host: texts of the labels drawn in the last OnGUI pass.</summary>
         public static readonly List<string> labels = new List<string>();
-        static readonly HashSet<string> s_Clicked = new HashSet<string>();
 
-        /// <summary>Host: the next GUI.Button with this text returns true.</summary>
-        public static void Click(string buttonText) => s_Clicked.Add(buttonText);
         public static void Label(Rect position, string text) => labels.Add(text);
-        public static bool Button(Rect position, string text) => s_Clicked.Remove(text);
+        /// <summary>True in the frame the left button goes down with the pointer inside position (measured from the screen's top left).</summary>
+        public static bool Button(Rect position, string text) =>
+            Input.GetMouseButtonDown(0) && position.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
 
         internal static void BeginFrame() => labels.Clear();
-        internal static void Clear()
-        {
-            labels.Clear();
-            s_Clicked.Clear();
-        }
+        internal static void Clear() => labels.Clear();
     }
 }

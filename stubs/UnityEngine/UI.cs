@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.UI (and UnityEngine's Canvas and CanvasGroup): UI components that hold their
-// values; Button raises onClick; CanvasScaler sets the canvas scale factor.
+// values; Button raises onClick (the EventSystem clicks it); CanvasScaler sets the canvas scale factor.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -45,7 +45,7 @@ namespace UnityEngine.UI
         public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
     }
 
-    /// <summary>The host clicks it through onClick.Invoke().</summary>
+    /// <summary>Clicked by the mouse through the EventSystem, or by the host through onClick.Invoke().</summary>
     public class Button : Selectable
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
