@@ -9,7 +9,10 @@ using UnityEngine.EventSystems;
 /// The start: dotnet run --project example -- &lt;server|register|connect|host&gt; [user] [password] [address]
 /// Builds the scene, types into the login fields, clicks the button and runs the player loop at 60
 /// frames a second until standard input ends. Each input line is the next frame's input: KeyCode names
-/// pressed (D*30 holds D for 30 frames), "mouse X Y" moves the pointer, "&gt;text" types into the focused field.
+/// pressed (D*30 holds D for 30 frames), "mouse X Y" moves the pointer, "over NAME [N]" puts it over the
+/// N-th active UI object of that name ("over" alone: over the world), "&gt;text" types into the focused field,
+/// "look" prints where the player, mobs, ground items and panels are, the GUI labels and the cursor.
+/// Or: example admin [address], the admin tool, sending each input line to the server as a console command.
 /// </summary>
 static class Program
 {
@@ -18,16 +21,17 @@ static class Program
 
     static int Main(string[] args)
     {
-        if (args.Length == 0 || !buttons.ContainsKey(args[0]))
+        if (args.Length == 0 || !buttons.ContainsKey(args[0]) && args[0] != "admin")
         {
-            Console.Error.WriteLine("usage: example <server|register|connect|host> [user] [password] [address]");
+            Console.Error.WriteLine("usage: example <server|register|connect|host> [user] [password] [address] | example admin [address]");
             return 1;
         }
 
         var lines = new BlockingCollection<string>();
         new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+        if (args[0] == "admin") return Admin(args.Length > 1 ? args[1] : "127.0.0.1", lines);
 
-        var scene = Scene.Build();
+        scene = Scene.Build();
         ShowTexts();
         PlayerLoop.RunFrame(); // Start: the login screen fills in its defaults
         scene.TypeLogin(args.Length > 1 ? args[1] : null, args.Length > 2 ? args[2] : null, args.Length > 3 ? args[3] : null);
@@ -44,6 +48,7 @@ static class Program
                 UnityEngine.Input.SetKey(key, held[key] > 0);
                 if (held[key]-- <= 0) held.Remove(key);
             }
+            if (EventSystem.current != null) EventSystem.current.pointerOver = Over();
             PlayerLoop.RunFrame();
             ShowPending();
             ShowMobs();
@@ -75,6 +80,16 @@ static class Program
             UnityEngine.Input.mousePosition = new Vector3(float.Parse(words[1]), float.Parse(words[2]));
             return;
         }
+        if (words.Length > 0 && words[0] == "over")
+        {
+            over = (words.Length > 1 ? words[1] : null, words.Length > 2 ? int.Parse(words[2]) : 0);
+            return;
+        }
+        if (line.Trim() == "look")
+        {
+            Look();
+            return;
+        }
         foreach (var w in words)
         {
             var parts = w.Split('*');
@@ -83,6 +98,61 @@ static class Program
             else
                 Console.Error.WriteLine("unknown key: " + parts[0]);
         }
+    }
+
+    static Scene scene;
+    static (string name, int n) over;
+
+    /// <summary>The N-th active object of the name the pointer is over, found each frame as Unity's raycast finds what lies under the pointer.</summary>
+    static GameObject Over() => over.name == null ? null : UnityEngine.Object.FindObjectsOfType<Transform>()
+        .Select(t => t.gameObject).Where(go => go.name == over.name).Skip(over.n).FirstOrDefault();
+
+    /// <summary>Prints the local player, the mobs and the ground items with their world positions and screen pixels, the panels, the GUI labels and the cursor.</summary>
+    static void Look()
+    {
+        static string At(Component c)
+        {
+            Vector3 p = c.transform.position, px = Camera.main.WorldToScreenPoint(p);
+            return $"at ({p.x:0.00}, {p.y:0.00}), pixel {Mathf.RoundToInt(px.x)} {Mathf.RoundToInt(px.y)}";
+        }
+        var player = UnityEngine.Object.FindObjectsOfType<PlayerName>().FirstOrDefault(p => p.isLocalPlayer);
+        if (player != null) Console.WriteLine($"player {player.playerName} {At(player)}");
+        foreach (var mob in UnityEngine.Object.FindObjectsOfType<MobStats>())
+            Console.WriteLine($"mob {MobHandler.GetMobInfo(mob.GetComponent<MobEffects>().mobID).mobName} {mob.currentHp}/{mob.maxHp} {At(mob)}");
+        foreach (var item in UnityEngine.Object.FindObjectsOfType<GroundItem>())
+            Console.WriteLine(item is GroundCoin coin ? $"coin {coin.type} x{coin.item.amount} {At(coin)}" : $"item {item.item.name} x{item.item.amount} {At(item)}");
+        foreach (var panel in new[] { "InventoryWindow", "PlayerWindow", "ChatPanel", "AccountCreationPopup" })
+            Console.WriteLine($"panel {panel} {(scene[panel].activeInHierarchy ? "shown" : "hidden")} at {scene.Get<RectTransform>(panel).anchoredPosition}");
+        foreach (var label in GUI.labels) Console.WriteLine("label " + label);
+        Console.WriteLine("cursor " + (Cursor.visible ? "visible" : "hidden"));
+    }
+
+    /// <summary>The admin tool: connects without logging in, sends each input line as a console command and prints the answers until the input ends or the server goes.</summary>
+    static int Admin(string address, BlockingCollection<string> lines)
+    {
+        NetworkClient.RegisterHandler<DebugMessage>((conn, m) =>
+        {
+            Console.ForegroundColor = (ConsoleColor)m.c;
+            Console.WriteLine(m.message);
+            Console.ResetColor();
+        }, false);
+        NetworkClient.Connect(address, 7777);
+        var quiet = Stopwatch.StartNew();
+        bool connected = false;
+        while (NetworkClient.active && !(lines.IsAddingCompleted && quiet.ElapsedMilliseconds > 1000 && (lines.Count == 0 || !connected)))
+        {
+            NetworkClient.Update();
+            if (NetworkClient.isConnected && !connected) Console.WriteLine("Connected to " + address);
+            connected |= NetworkClient.isConnected;
+            if (NetworkClient.isConnected && lines.TryTake(out var line))
+            {
+                NetworkClient.Send(new ConsoleMessage { message = line });
+                quiet.Restart();
+            }
+            Thread.Sleep(10);
+        }
+        if (!NetworkClient.isConnected) Console.WriteLine(connected ? "Server gone" : "Not connected to " + address);
+        return 0;
     }
 
     static int mobs;
