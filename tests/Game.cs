@@ -35,6 +35,9 @@ public static class Game
         Xunit.Assert.Empty(errors);
     }
 
+    /// <summary>Puts the pointer over a UI object (null: over the world); the EventSystem tells the handlers in the next frame.</summary>
+    public static void Over(GameObject ui) => UnityEngine.EventSystems.EventSystem.current.pointerOver = ui;
+
     public static void Frames(int n)
     {
         for (int i = 0; i < n; i++) PlayerLoop.RunFrame();

@@ -2,16 +2,20 @@ using System;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The HUD, window, inventory and tooltip jobs, played by the logged-in host through pointer events and keys.</summary>
+/// <summary>The HUD, window, inventory and tooltip jobs, played by the logged-in host through the pointer and keys.</summary>
 public class HudTests : IDisposable
 {
     public void Dispose() => Game.Reset();
 
-    static PointerEventData Ev => new PointerEventData(EventSystem.current);
+    /// <summary>Puts the pointer over a UI object and runs a frame.</summary>
+    static void Over(GameObject ui)
+    {
+        Game.Over(ui);
+        Game.Frames(1);
+    }
 
     /// <summary>Moves the pointer to a point of the 320x180 reference space (the screen is 1280x720) and runs a frame.</summary>
     static void Point(float x, float y)
@@ -76,7 +80,8 @@ public class HudTests : IDisposable
         Assert.False(pw.activeSelf);
         Press(KeyCode.P);
         Assert.True(pw.activeSelf);
-        s.Click("InventoryButton");
+        Over(s["InventoryButton"]);
+        Press(KeyCode.Mouse0);
         Assert.True(inv.activeSelf);
         s.UI.HideWindow("Player");
         Assert.False(pw.activeSelf);
@@ -90,7 +95,8 @@ public class HudTests : IDisposable
 
         // A press inside the inventory window raises it over the player window, the cursor stays on top.
         var c = s["Container"].transform;
-        s.Get<UIWindow>("InventoryWindow").OnPointerDown(Ev);
+        Over(inv);
+        Press(KeyCode.Mouse0);
         Assert.Equal(c.childCount - 1, s["Cursor"].transform.GetSiblingIndex());
         Assert.Equal(c.childCount - 2, inv.transform.GetSiblingIndex());
         Assert.True(pw.transform.GetSiblingIndex() < inv.transform.GetSiblingIndex());
@@ -98,17 +104,13 @@ public class HudTests : IDisposable
         // The cursor follows the pointer in reference pixels and changes over the HUD and the drag strip.
         Point(160, 45);
         Assert.Equal(new Vector2(160, 45), s.Get<RectTransform>("Cursor").anchoredPosition);
-        s.UI.OnPointerEnter(Ev);
         Assert.Same(Field(s, "overUISprite"), CursorSprite(s));
         var strip = inv.GetComponent<RectTransform>();
-        var drag = inv.GetComponent<DraggableUI>();
-        drag.OnPointerEnter(Ev);
         Point(strip.anchoredPosition.x, strip.anchoredPosition.y + strip.sizeDelta.y / 2 - 4);
         Assert.Same(Field(s, "dragSprite"), CursorSprite(s));
         Point(strip.anchoredPosition.x, strip.anchoredPosition.y);
         Assert.Same(Field(s, "overUISprite"), CursorSprite(s));
-        drag.OnPointerExit(Ev);
-        s.UI.OnPointerExit(Ev);
+        Over(null);
         Assert.Same(Field(s, "reticleSprite"), CursorSprite(s));
 
         Assert.False(Cursor.visible);
@@ -125,32 +127,32 @@ public class HudTests : IDisposable
         var s = Game.Host("hud", "secret");
         Game.Frames(2);
         var pw = s.Get<RectTransform>("PlayerWindow");
-        var drag = pw.GetComponent<DraggableUI>();
         Vector2 start = pw.anchoredPosition, top = start + new Vector2(0, pw.sizeDelta.y / 2 - 4);
 
-        // A press on the close button does not start a drag.
-        var close = s.Get<DepressButtonOnClick>("PlayerClose");
+        // A press on the close button in the strip does not start a drag; released off the button, it does not close.
         var icon = s["PlayerCloseIcon"].transform;
         float iconY = icon.position.y;
-        drag.OnPointerEnter(Ev);
-        close.OnPointerEnter(Ev);
+        Over(s["PlayerClose"]);
         Point(top.x, top.y);
-        drag.OnPointerDown(Ev);
-        close.OnPointerDown(Ev);
+        Input.SetKey(KeyCode.Mouse0, true);
+        Game.Frames(1);
         Assert.Equal(iconY - 1 / 16f, icon.position.y, 4);
         Point(top.x + 30, top.y - 20);
         Assert.Equal(start, pw.anchoredPosition);
-        close.OnPointerUp(Ev);
-        drag.OnPointerUp(Ev);
-        close.OnPointerExit(Ev);
+        Over(pw.gameObject);
+        Input.SetKey(KeyCode.Mouse0, false);
+        Game.Frames(1);
         Assert.Equal(iconY, icon.position.y, 4);
+        Assert.True(pw.gameObject.activeSelf);
 
         // Pressed in the strip, the window follows the pointer keeping its offset, until the button is released.
         Point(top.x, top.y);
-        drag.OnPointerDown(Ev);
+        Input.SetKey(KeyCode.Mouse0, true);
+        Game.Frames(1);
         Point(top.x + 30, top.y - 20);
         Assert.Equal(start + new Vector2(30, -20), pw.anchoredPosition);
-        drag.OnPointerUp(Ev);
+        Input.SetKey(KeyCode.Mouse0, false);
+        Game.Frames(1);
         Point(top.x, top.y);
         Assert.Equal(start + new Vector2(30, -20), pw.anchoredPosition);
 
@@ -159,11 +161,12 @@ public class HudTests : IDisposable
         var sac = chat.GetComponent<SlideAwayChat>();
         var arrow = s["ChatSlideButtonIcon"].transform;
         Vector2 open = chat.anchoredPosition;
-        s.Click("ChatSlideButton");
+        Over(s["ChatSlideButton"]);
+        Press(KeyCode.Mouse0);
         Assert.False(sac.open);
         Assert.Equal(1, arrow.localScale.x);
         Assert.True(Game.Until(() => Mathf.Abs(chat.anchoredPosition.x + 190) <= 0.01f, 3));
-        s.Click("ChatSlideButton");
+        Press(KeyCode.Mouse0);
         Assert.True(sac.open);
         Assert.Equal(-1, arrow.localScale.x);
         Assert.True(Game.Until(() => Vector2.Distance(chat.anchoredPosition, open) <= 0.01f, 3));
@@ -188,8 +191,8 @@ public class HudTests : IDisposable
 
         // Drag the tails more than 5 units and drop them on slot 3: the two slots redraw, the others stay.
         Point(100, 100);
-        tails.OnPointerEnter(Ev);
-        tails.OnPointerDown(Ev);
+        Over(tails.gameObject);
+        Input.SetKey(KeyCode.Mouse0, true);
         Point(104, 103);
         Assert.False(s.UI.doingDrag);
         Point(106, 104);
@@ -200,10 +203,9 @@ public class HudTests : IDisposable
         Assert.Same(SlotImage(tails).sprite, display.sprite);
         Assert.Equal(1, display.color.a);
         Assert.Equal(s.UI.cursorPosition, s.Get<RectTransform>("DragDisplay").anchoredPosition);
-        tails.OnPointerExit(Ev);
-        Slot(s, 3).OnPointerEnter(Ev);
         var target = Slot(s, 3);
-        tails.OnPointerUp(Ev);
+        Over(target.gameObject);
+        Input.SetKey(KeyCode.Mouse0, false);
         Game.Frames(2);
         Assert.Same(tails, Slot(s, 0));
         Assert.Same(target, Slot(s, 3));
@@ -213,43 +215,39 @@ public class HudTests : IDisposable
 
         // Dropped on the head slot, the tails may not go there and come back.
         var head = s.Get<InventorySlot>("HeadSlot");
-        Slot(s, 3).OnPointerDown(Ev);
+        Input.SetKey(KeyCode.Mouse0, true);
         Point(120, 120);
         Game.Frames(1);
-        head.OnPointerEnter(Ev);
-        Slot(s, 3).OnPointerUp(Ev);
+        Over(head.gameObject);
+        Input.SetKey(KeyCode.Mouse0, false);
         Game.Frames(3);
         Assert.True(Slot(s, 3).currentItem.isItem);
         Assert.True(SlotImage(Slot(s, 3)).enabled);
         Assert.False(head.currentItem.isItem);
-        head.OnPointerExit(Ev);
 
         // A right click equips the bow to the weapon slot and shows the weapon; two left clicks take it off.
         var weapon = s.Player.transform.Find("WeaponParent/Weapon").GetComponent<SpriteRenderer>();
         Game.Frames(1);
         Assert.False(weapon.enabled);
-        s.UI.OnPointerEnter(Ev);
-        Slot(s, 1).OnPointerEnter(Ev);
+        Over(Slot(s, 1).gameObject);
         Press(KeyCode.Mouse1);
         Assert.False(Slot(s, 1).currentItem.isItem);
         var weaponSlot = s.Get<InventorySlot>("WeaponSlot");
         Assert.Equal("Wooden Bow", weaponSlot.currentItem.name);
         Assert.True(weapon.enabled);
-        Slot(s, 1).OnPointerExit(Ev);
-        weaponSlot.OnPointerEnter(Ev);
+        Over(weaponSlot.gameObject);
         Press(KeyCode.Mouse0);
         Press(KeyCode.Mouse0);
         Game.Frames(1);
         Assert.False(weaponSlot.currentItem.isItem);
         Assert.Equal("Wooden Bow", Slot(s, 0).currentItem.name);
         Assert.False(weapon.enabled);
-        weaponSlot.OnPointerExit(Ev);
-        Slot(s, 0).OnPointerEnter(Ev);
+        Over(Slot(s, 0).gameObject);
         Press(KeyCode.Mouse0);
         Game.Until(() => false, 0.25f);
         Press(KeyCode.Mouse0);
         Assert.False(weaponSlot.currentItem.isItem);
-        Slot(s, 0).OnPointerExit(Ev);
+        Over(null);
 
         // On the server, 1 drops the last slot, whose item moves to a free one, but not below the items held.
         inv.CmdSwapInventorySlot(0, 19, DraggingItem.WindowType.Inventory, DraggingItem.WindowType.Inventory);
@@ -272,16 +270,14 @@ public class HudTests : IDisposable
         var (s, _) = Stocked();
         var window = s.Get<CanvasGroup>("InventoryItemWindow");
         var bow = Slot(s, 1);
-        bow.OnPointerEnter(Ev);
-        Game.Frames(1);
+        Over(bow.gameObject);
         Assert.Equal(1, window.alpha);
         Assert.Equal("<color=white>Wooden Bow</color>", Text(s, "InventoryItemWindowName"));
         Assert.Equal("A PLAIN WOODEN BOW \n\nSTATS:\nDMG: 5  SPD: 0.50  \n\n\nREQS:\n<color=#85FF15>CLASS: RANGER</color>\n<color=#85FF15>LVL: 1</color>\n",
             Text(s, "InventoryItemWindowDesc"));
         Assert.Equal(new Vector2(80, 150), s.Get<RectTransform>("InventoryItemWindow").sizeDelta);
-        bow.OnPointerExit(Ev);
-        Slot(s, 0).OnPointerEnter(Ev);
-        Slot(s, 0).OnPointerExit(Ev);
+        Over(Slot(s, 0).gameObject);
+        Over(null);
         Assert.Equal("A WRIGGLING WORM \nTAIL ", Text(s, "InventoryItemWindowDesc"));
         Assert.Equal(new Vector2(80, 70), s.Get<RectTransform>("InventoryItemWindow").sizeDelta);
         Game.Until(() => false, 0.4f);

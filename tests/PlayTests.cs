@@ -34,7 +34,6 @@ public class PlayTests : IDisposable
     static List<Projectile> Mine(GameObject p) => All<Projectile>().Where(x => x.shotFrom == p).ToList();
     static bool Flashed(Component c, string sprite) => Scene.Read(c, "outlineMaterial") == Get<SpriteRenderer>(c, sprite).sharedMaterial;
     static Dictionary<Guid, Projectile> Tracked(Scene s) => (Dictionary<Guid, Projectile>)Scene.Read(s.Player.GetComponent<Shooting>(), "spawnedProjectiles");
-    static readonly PointerEventData E = new PointerEventData(null);
     static Item Bow => ItemHandler.GetItem(Item.ItemType.Equip, 0);
 
     static Item Tail(int amount) { var i = ItemHandler.GetItem(Item.ItemType.MobDrop, 11); i.amount = amount; return i; }
@@ -45,11 +44,9 @@ public class PlayTests : IDisposable
         Assert.True(s.Player.GetComponent<PlayerInventory>().AddItem(item));
         Game.Frames(2);
         var slot = Slot(s, int.Parse(Inventory(s).First(i => i.Value.baseItemID == item.baseItemID && i.Value.type == item.type).Key));
-        s.UI.OnPointerEnter(E);
-        slot.OnPointerEnter(E);
+        Game.Over(slot.gameObject);
         Press(KeyCode.Mouse1);
-        slot.OnPointerExit(E);
-        s.UI.OnPointerExit(E);
+        Game.Over(null);
     }
 
     // Drops an item or coin next to the player as MobDrops does
@@ -163,28 +160,27 @@ public class PlayTests : IDisposable
 
         // None starts over the HUD; a press begun outside keeps firing
         Game.Frames(30);
-        s.UI.OnPointerEnter(E);
+        Game.Over(s["Portrait"]);
         Hold(20, KeyCode.Mouse0);
         Assert.Equal(2, fired.Count);
-        s.UI.OnPointerExit(E);
+        Game.Over(null);
         Game.Frames(1);
         Input.SetKey(KeyCode.Mouse0, true);
         Game.Frames(1);
-        s.UI.OnPointerEnter(E);
+        Game.Over(s["Portrait"]);
         Hold(35, KeyCode.Mouse0);
         Assert.Equal(4, fired.Count);
 
         // None while dragging the tail out of its slot
-        var slot = Slot(s, 0);
-        slot.OnPointerEnter(E);
-        slot.OnPointerDown(E);
+        Game.Over(Slot(s, 0).gameObject);
+        Game.Frames(1);
+        Input.SetKey(KeyCode.Mouse0, true);
         Input.mousePosition += new Vector3(100, 0);
         Game.Frames(3);
-        slot.OnPointerExit(E);
-        s.UI.OnPointerExit(E);
-        Assert.True(p.GetComponent<PlayerUIHandler>().draggingItem);
+        Game.Over(null);
         Hold(40, KeyCode.Mouse0);
-        slot.OnPointerUp(E);
+        Assert.True(p.GetComponent<PlayerUIHandler>().draggingItem);
+        Game.Frames(1);
 
         // None while dashing
         Hold(1, KeyCode.D, KeyCode.Mouse1);
