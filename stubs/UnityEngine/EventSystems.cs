@@ -63,7 +63,7 @@ namespace UnityEngine.EventSystems
             GameObject over = pointerOver != null && pointerOver.activeInHierarchy ? pointerOver : null;
             List<GameObject> chain = new List<GameObject>();
             for (Transform t = over != null ? over.transform : null; t != null; t = t.parent) chain.Add(t.gameObject);
-            PointerEventData data = new PointerEventData(this) { position = Input.mousePosition };
+            PointerEventData data = new PointerEventData(this);
             foreach (GameObject go in m_Hovered)
                 if (!chain.Contains(go)) Execute<IPointerExitHandler>(go, h => h.OnPointerExit(data));
             foreach (GameObject go in chain)
@@ -72,7 +72,7 @@ namespace UnityEngine.EventSystems
 
             for (int b = 0; b < m_Pressed.Length; b++)
             {
-                PointerEventData press = new PointerEventData(this) { button = (PointerEventData.InputButton)b, position = Input.mousePosition };
+                PointerEventData press = new PointerEventData(this) { button = (PointerEventData.InputButton)b };
                 Button button = over != null ? over.GetComponentInParent<Button>() : null;
                 if (Input.GetMouseButtonDown(b))
                 {
