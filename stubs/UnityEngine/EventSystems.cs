@@ -70,10 +70,10 @@ namespace UnityEngine.EventSystems
                 if (!m_Hovered.Contains(go)) Execute<IPointerEnterHandler>(go, h => h.OnPointerEnter(data));
             m_Hovered = chain;
 
+            Button button = over != null ? over.GetComponentInParent<Button>() : null;
             for (int b = 0; b < m_Pressed.Length; b++)
             {
                 PointerEventData press = new PointerEventData(this) { button = (PointerEventData.InputButton)b };
-                Button button = over != null ? over.GetComponentInParent<Button>() : null;
                 if (Input.GetMouseButtonDown(b))
                 {
                     m_Pressed[b] = chain.Find(go => Execute<IPointerDownHandler>(go, h => h.OnPointerDown(press)));

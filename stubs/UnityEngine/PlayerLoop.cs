@@ -150,7 +150,7 @@ namespace UnityEngine
             Physics2D.Clear();
             EventSystems.EventSystem.current = null;
             Application.quitRequested = s_QuitCalled = false;
-            GUI.Clear();
+            GUI.BeginFrame();
         }
 
         // ---- lifecycle ----

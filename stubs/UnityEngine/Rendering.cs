@@ -168,6 +168,5 @@ namespace UnityEngine
             Input.GetMouseButtonDown(0) && position.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
 
         internal static void BeginFrame() => labels.Clear();
-        internal static void Clear() => labels.Clear();
     }
 }
