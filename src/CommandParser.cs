@@ -143,7 +143,7 @@ class CommandParser
     void AddItem(string[] segments, NetworkConnection requester)
     {
         var s = new DebugMessage();
-        if (segments.Length < 5)
+        if (segments.Length < 4)
         {
             s.c = (short)ConsoleColor.Red;
             s.message = "Invalid argument count";
@@ -155,7 +155,7 @@ class CommandParser
                 string playerNameOrID = segments[1];
                 int type = int.Parse(segments[2]);
                 int itemId = int.Parse(segments[3]);
-                int amount = int.Parse(segments[4]);
+                int amount = segments.Length > 4 ? int.Parse(segments[4]) : 1;
 
                 bool isNumber = System.Text.RegularExpressions.Regex.IsMatch(playerNameOrID, @"^[0-9]+$");
 
@@ -180,10 +180,10 @@ class CommandParser
                     playerInventory = conn.identity.GetComponent<PlayerInventory>();
                 }
 
-                playerInventory.AddItem(item);
+                bool added = playerInventory.AddItem(item);
 
-                s.c = (short)ConsoleColor.Green;
-                s.message = string.Format("Added {0}x{1} to player: {2}", item.name, item.amount, playerNameOrID);
+                s.c = (short)(added ? ConsoleColor.Green : ConsoleColor.Red);
+                s.message = string.Format(added ? "Added {0}x{1} to player: {2}" : "No room for {0}x{1} in player: {2}", item.name, item.amount, playerNameOrID);
             }
             catch
             {

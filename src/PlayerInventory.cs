@@ -50,15 +50,15 @@ public partial class PlayerInventory : NetworkBehaviour {
 
     [ServerCallback]
     public void Update() {
-        if (Input.GetKeyDown(KeyCode.Alpha1))
+        if (isLocalPlayer && inventorySlots > 0 && Input.GetKeyDown(KeyCode.Alpha1))
             ResizeInventory(inventorySlots - 1);
     }
 
     public Item GetEquippedItem(Item.SlotEquipable slot, out bool itemExists){
         int slotID = -1;
         Dictionary<Item.SlotEquipable, int> types;
-        if (equipSlots.TryGetValue(DraggingItem.WindowType.Player, out types))
-            types.TryGetValue(slot, out slotID);
+        if (equipSlots.TryGetValue(DraggingItem.WindowType.Player, out types) && !types.TryGetValue(slot, out slotID))
+            slotID = -1;
         
         if(slotID != -1) {
             var itemInSlot = equipped[slotID];
@@ -142,7 +142,7 @@ public partial class PlayerInventory : NetworkBehaviour {
     internal void RemoveCoins(int toRemove) => coins = coins - toRemove;
 
     //--- INVENTORY -------
-    [Command]
+    [Server]
     public void CmdAddItem(Item item) => AddItem(item);
     public bool AddItem(Item item) {
         for (int i = 0; i < inventorySlots; i++) {
@@ -161,7 +161,12 @@ public partial class PlayerInventory : NetworkBehaviour {
 
                     inventory[i] = itemInSlot;
 
-                    AddItem(remainder);
+                    // A remainder that finds no room undoes the fill, so nothing is lost.
+                    if (!AddItem(remainder)) {
+                        itemInSlot.amount -= amountToMaxStack;
+                        inventory[i] = itemInSlot;
+                        return false;
+                    }
                 }
                 return true;
             }
@@ -202,6 +207,7 @@ public partial class PlayerInventory : NetworkBehaviour {
         }
 
         var fromItem = tempFrom[from];
+        var toItem = tempTo[to];
         var canEquip = true;
         if (toType == DraggingItem.WindowType.Player) {
             if(!fromItem.CanEquip(stats))
@@ -240,6 +246,14 @@ public partial class PlayerInventory : NetworkBehaviour {
 
             }
         }
+        // The item swapped back into an equip slot must fit that slot as well.
+        if (fromType == DraggingItem.WindowType.Player && toItem.isItem) {
+            if (!toItem.CanEquip(stats))
+                canEquip = false;
+            else if (toItem.requirements.slotEquipable != Item.SlotEquipable.Any
+                && (!equipSlots[DraggingItem.WindowType.Player].TryGetValue(toItem.requirements.slotEquipable, out int toSlot) || toSlot != from))
+                canEquip = false;
+        }
 
         if (!canEquip) {
             //Cannot equip item, update local UI back to normal. (player.leg item ended in inv.10 but cannot equip)
@@ -247,7 +261,6 @@ public partial class PlayerInventory : NetworkBehaviour {
             return false;
         }
 
-        var toItem = tempTo[to];
         tempTo[to] = fromItem;
         tempFrom[from] = toItem;
         return true;
@@ -285,6 +298,8 @@ public partial class PlayerInventory : NetworkBehaviour {
                 if (equipSlots.TryGetValue(DraggingItem.WindowType.Player, out types)) {
                     if (types.TryGetValue(item.requirements.slotEquipable, out emptySlot))
                         print("Found slot");
+                    else
+                        emptySlot = -1;
                 }
             }
 
@@ -327,7 +342,7 @@ public partial class PlayerInventory : NetworkBehaviour {
     }
 
     private void ForceRedraw(int coins, int slots) {
-        StartCoroutine(InvRedrawDelay(inventorySlots));
+        StartCoroutine(InvRedrawDelay(slots));
         StartCoroutine(EquipRedrawDelay());
         StartCoroutine(CoinsRedrawDelay(coins));
     }

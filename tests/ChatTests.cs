@@ -172,13 +172,16 @@ public class ChatTests : IDisposable
     [Fact]
     public void BadConsoleCommandsAnswerWithTheirErrorAndUnknownOnesDoNothing()
     {
-        Game.Host("chatter", "secret");
+        var s = Game.Host("chatter", "secret");
         var ask = Console();
-        var few = ask("additem chatter 2 12");
+        var few = ask("additem chatter 2");
         Assert.Equal(("Invalid argument count", (short)ConsoleColor.Red), (few.message, few.c));
         Assert.Equal("Syntax error", ask("additem chatter two 12 5").message);
         Assert.Equal("Syntax error", ask("additem nobody 2 12 5").message);
         Assert.Equal("Syntax error", ask("additem 9 2 12 5").message);
+        while (s.Player.GetComponent<PlayerInventory>().AddItem(ItemHandler.GetItem(Item.ItemType.Equip, 0))) { }
+        var full = ask("additem chatter 3 0 1");
+        Assert.Equal(("No room for Wooden Bowx1 in player: chatter", (short)ConsoleColor.Red), (full.message, full.c));
         Assert.Equal("Not enough arguments", ask("say").message);
         Assert.Equal("Unknown command", ask("help dance").message);
         Assert.Equal("0: chatter", ask("PLAYING").message);

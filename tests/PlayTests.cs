@@ -341,6 +341,10 @@ public class PlayTests : IDisposable
         var bow = Drop<GroundItem>(s, new Vector2(2, 0), g => g.item = Bow);
         PickUp(bow);
         Assert.Equal((true, 4), (bow != null, sound.playCount));
+        // Nor is a stack taken in part when its remainder finds no room
+        var tails = Drop<GroundItem>(s, new Vector2(-2, 0), g => g.item = Tail(60));
+        PickUp(tails);
+        Assert.Equal((true, 6), (tails != null, Inventory(s)["1"].amount));
 
         // Out of reach E does nothing; it fades after 15 s, gone after 20 s
         var far = Drop<GroundItem>(s, new Vector2(4, 0), g => g.item = Tail(1));
