@@ -15,8 +15,7 @@ public class InventoryScaling : MonoBehaviour
         // give 4, raised to 5.
         int squareNumber = Mathf.Clamp(NearestSquare(numElements), minColumns, 100);
         int numColumns = squareNumber;
-        // squareNumbers only holds seven entries, so column counts above 7 index past its end.
-        int firstNumberBelow = squareNumbers[squareNumber - 1];
+        int firstNumberBelow = (squareNumber - 1) * (squareNumber - 1);
         float showRows = (((Mathf.Abs(numElements - firstNumberBelow)) >= squareNumber) ? (squareNumber) : (squareNumber - 1));
         // Fixed 12, 50 and 2 add the window padding, header and border around the grid.
         int sizeX = (int)(numColumns * grid.cellSize.x) + 12 + 2 + ((int)grid.spacing.x * numColumns);

@@ -221,9 +221,8 @@ public struct Item
 
     public bool CanEquip(PlayerStats stats)
     {
-        // Class must match exactly, so an item with classReq NoClass can be equipped only by a
-        // player whose class is also NoClass.
-        return stats.currentLevel >= requirements.levelReq && stats.playerClass == requirements.classReq;
+        // An item with classReq NoClass has no class requirement; any other must match exactly.
+        return stats.currentLevel >= requirements.levelReq && (requirements.classReq == Class.NoClass || stats.playerClass == requirements.classReq);
     }
 
     /// <summary>

@@ -261,6 +261,11 @@ public class HudTests : IDisposable
         Assert.Equal(2, inv.inventorySlots);
         Assert.Equal(2, grid.childCount);
         Assert.Equal("5", Slot(s, 1).GetComponentInChildren<TextMeshProUGUI>().text);
+
+        // 49 slots make 8 columns of 7 rows.
+        inv.ResizeInventory(49);
+        Game.Frames(2);
+        Assert.Equal(new Vector2(174, 192), s.Get<RectTransform>("InventoryWindow").sizeDelta);
         Assert.Empty(PlayerLoop.Errors);
     }
 
@@ -319,6 +324,24 @@ public class HudTests : IDisposable
         Equip(2, 4);
         Assert.Equal(3, weaponSlot.currentItem.requirements.levelReq);
         Assert.False(Slot(s, 2).currentItem.isItem);
+
+        // Dropped from the weapon slot on a full inventory slot, it swaps only with an item that fits the weapon slot.
+        void Unequip(int from, int to)
+        {
+            inv.CmdSwapInventorySlot(from, to, DraggingItem.WindowType.Player, DraggingItem.WindowType.Inventory);
+            Game.Frames(2);
+        }
+        Unequip(4, 0);
+        Assert.Equal((3, "Worm Tail"), (weaponSlot.currentItem.requirements.levelReq, Slot(s, 0).currentItem.name));
+        Unequip(4, 1);
+        Assert.Equal((1, 3), (weaponSlot.currentItem.requirements.levelReq, Slot(s, 1).currentItem.requirements.levelReq));
+
+        // An item without a class requirement fits any class.
+        var vest = ItemHandler.GetItem(Item.ItemType.Equip, 1);
+        vest.requirements.classReq = Class.NoClass;
+        inv.AddItem(vest);
+        Equip(2, 3);
+        Assert.Equal("Leather Vest", s.Get<InventorySlot>("BodySlot").currentItem.name);
         Assert.Empty(PlayerLoop.Errors);
     }
 
