@@ -150,8 +150,9 @@ public class MobDamageHandler : NetworkBehaviour
 
     private int CalculateXPOnHit(PlayerStats player, int damage)
     {
-        // Clamped to remaining health so overkill earns no extra.
-        damage = Mathf.Clamp(damage, 0, stats.currentHp);
+        // Clamped to the health the hit took (already subtracted from currentHp) so overkill earns
+        // no extra.
+        damage = Mathf.Clamp(damage, 0, stats.currentHp + damage);
         int dif = Mathf.Abs(player.currentLevel - stats.level);
 
         if (dif > 10)

@@ -79,7 +79,9 @@ public class PlayerShooting : NetworkBehaviour
     }
     private void Update()
     {
-        if (!isLocalPlayer)
+        // Every client draws each player's synced aim; only the local player reads the mouse, syncs
+        // the aim and fires.
+        if (!isClient)
             return;
 
         if (stats.HasWeaponEquipped)
@@ -91,7 +93,8 @@ public class PlayerShooting : NetworkBehaviour
             HideWeapon();
         }
 
-        RotateWeapon();
+        if (isLocalPlayer)
+            RotateWeapon();
 
         // setup is set only in OnStartClient, so the renderers are found before they are touched.
         if (isClient && setup)
@@ -143,6 +146,9 @@ public class PlayerShooting : NetworkBehaviour
                 }
             }
         }
+
+        if (!isLocalPlayer)
+            return;
 
         if (Time.time - lastRotSync >= syncInterval)
         {

@@ -187,6 +187,14 @@ public class PlayTests : IDisposable
         Hold(20, KeyCode.Mouse0);
         Assert.True(p.GetComponent<PlayerMovement>().dashing);
         Assert.Equal(4, fired.Count);
+
+        // Another player's synced aim turns and flips its weapon here
+        var other = Object.Instantiate(s.PlayerPrefab);
+        NetworkServer.Spawn(other);
+        Scene.Set(other.GetComponent<PlayerShooting>(), "weaponRotation", 200f);
+        Game.Frames(1);
+        Assert.Equal(202.5f, other.transform.Find("WeaponParent").localEulerAngles.z, 3);
+        Assert.True(Get<SpriteRenderer>(other.transform, "PlayerSprite").flipX);
     }
 
     [Fact]
@@ -228,6 +236,13 @@ public class PlayTests : IDisposable
         Game.Frames(30);
         Assert.InRange(Get<SpriteRenderer>(mob, "MobSprite").color.a, 0.1f, 0.9f);
         Assert.True(Game.Until(() => mob == null, 1));
+
+        // A killing blow of 30 earns 30 / 5 for the hit, then 1 for the kill
+        var next = StillMob(s, new Vector3(-4, 0));
+        before = TotalXp(st);
+        next.TakeDamage(s.Player, 30);
+        Game.Frames(1);
+        Assert.Equal(before + 7, TotalXp(st));
     }
 
     [Fact]
