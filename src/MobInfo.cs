@@ -84,8 +84,6 @@ public class MobInfo : ICloneable
     /// <returns></returns>
     public object Clone()
     {
-        // Stats are shared by reference rather than cloned, so changes to a clone's stats reach
-        // the cached mob.
         MobInfoStats sto = null;
         if (stats == null)
         {
@@ -93,7 +91,7 @@ public class MobInfo : ICloneable
         }
         else
         {
-            sto = stats;
+            sto = stats.Clone();
         }
         // _id is not copied, and dropTable.Clone() throws when dropTable is null.
         return new MobInfo()

@@ -37,6 +37,7 @@ public static class SpriteHandler{
     }
 
     public static Sprite[] GetAllSprites(Item.ItemType t){
+        if(!init){InitializeSprites();}
         return loadedSprites[t];
     }
 

@@ -148,6 +148,10 @@ public class DatabaseTests
             all[1].dropTable.dropTable[0].itemID = 99;
             Assert.Equal("Green slime", MobHandler.GetMobInfo(1).mobName);
             Assert.Equal(13, MobHandler.GetMobInfo(1).dropTable.dropTable[0].itemID);
+            MobHandler.GetMobInfo(1).stats = new MobInfoStats { hp = 5 };
+            MobHandler.AllMobs[1].stats.hp = 9;
+            Assert.Equal(5, MobHandler.GetMobInfo(1).stats.hp);
+            MobHandler.GetMobInfo(1).stats = null;
         });
         // The table names an animator for sprite ids 0 to 3; no controller asset is shipped, so each is null.
         for (int id = 0; id < 4; id++) Assert.Null(MobHandler.GetAnimatorFromSpriteID(id));
@@ -258,8 +262,11 @@ public class DatabaseTests
     [Fact]
     public void SpriteSheetsLoadOnceAndGiveSpritesByTypeAndId()
     {
-        Assert.Equal((3, 4, 2), (SpriteHandler.SpriteCount(Item.ItemType.Coin), SpriteHandler.SpriteCount(Item.ItemType.MobDrop), SpriteHandler.SpriteCount(Item.ItemType.Equip)));
+        // Asked for all of a sheet first, the handler loads the sheets itself.
+        typeof(SpriteHandler).GetField("init", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        ((Dictionary<Item.ItemType, Sprite[]>)typeof(SpriteHandler).GetField("loadedSprites", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         var weapons = SpriteHandler.GetAllSprites(Item.ItemType.Equip);
+        Assert.Equal((3, 4, 2), (SpriteHandler.SpriteCount(Item.ItemType.Coin), SpriteHandler.SpriteCount(Item.ItemType.MobDrop), SpriteHandler.SpriteCount(Item.ItemType.Equip)));
         Assert.Same(weapons[1], new Item { type = Item.ItemType.Equip, spriteID = 1 }.GetSprite());
         Assert.Same(weapons, SpriteHandler.GetAllSprites(Item.ItemType.Equip));
         Assert.Null(new Item { type = Item.ItemType.Equip, spriteID = 7 }.GetSprite());
