@@ -92,8 +92,11 @@ public class Chat : MonoBehaviour {
                 messageToSend.senderName = NetworkServer.localConnection.identity.GetComponent<PlayerName>().playerName;
             }
             
-            if (NetworkClient.active == false)
-                messages.Add(messageToSend);
+            if (NetworkClient.active == false) {
+                messages.Insert(0, messageToSend);
+                if (messages.Count > maxMessagesLogged)
+                    messages.RemoveAt(maxMessagesLogged);
+            }
 
             NetworkServer.SendToAll(messageToSend);
         } else {

@@ -89,7 +89,7 @@ public class GroundItem : NetworkBehaviour, IInteractable
         if (setup)
         {
             // Offset ranges 0 to 0.25 units above the root.
-            sprite.localPosition = (Vector2.up * (Mathf.Sin(Time.time - startTime * 2.5f) + 1) / 8);
+            sprite.localPosition = (Vector2.up * (Mathf.Sin((Time.time - startTime) * 2.5f) + 1) / 8);
         }
     }
 
@@ -169,6 +169,7 @@ public class GroundItem : NetworkBehaviour, IInteractable
         animTime += Random.Range(-0.1f, 0.1f);
 
         transform.position = pos;
+        Vector2 end = pos + dir;
 
         float t = 0;
         while (t < animTime)
@@ -188,6 +189,8 @@ public class GroundItem : NetworkBehaviour, IInteractable
             sprite.localPosition = height;
             yield return null;
         }
+        // The random duration travels a little more or less than dir, so it ends on the server's spot.
+        transform.position = end;
     }
 
 }

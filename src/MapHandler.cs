@@ -202,12 +202,11 @@ public class MapHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Bit layout from high to low: layer 3 bits (27-29), posX 6 (22-27), posY 6 (16-21), tileSet 7
-    /// (9-15), tileID 9 (0-8). Layer and posX both shift into bit 27, so a posX of 32 or more
-    /// overlaps layer bit 0. Values wider than their field are not masked.
+    /// Bit layout from high to low: layer 3 bits (28-30), posX 6 (22-27), posY 6 (16-21), tileSet 7
+    /// (9-15), tileID 9 (0-8). Values wider than their field are not masked.
     /// </summary>
     static uint GetTileSaved(ushort layer, ushort posX, ushort posY, ushort tileSet, ushort tileID) {
-        return 0 ^ (uint)layer << (16 + 11) ^ (uint)posX << (16 + 6) ^ (uint)posY << 16 ^ (uint)tileSet << 9 ^ tileID;
+        return 0 ^ (uint)layer << (16 + 12) ^ (uint)posX << (16 + 6) ^ (uint)posY << 16 ^ (uint)tileSet << 9 ^ tileID;
     }
     /// <summary>
     /// This reverses GetTileSaved with the same masks. For example, 0x00410203 gives posX 1, posY
@@ -215,7 +214,7 @@ public class MapHandler : MonoBehaviour
     /// </summary>
     static Tile GetTile(uint tile) {
         Tile coolTile = new Tile();
-        coolTile.tileLayer = (ushort)((tile & (uint)(0x70000000) ) >> (16 + 11));
+        coolTile.tileLayer = (ushort)((tile & (uint)(0x70000000) ) >> (16 + 12));
         coolTile.tilePosX = (ushort)((tile & (uint)(0x0FC00000)) >> (16 + 6)); 
         coolTile.tilePosY = (ushort)((tile & (uint)(0x003F0000)) >> 16);
         coolTile.tileSet =  (ushort)((tile & (uint)(0x0000FE00)) >> 9);

@@ -356,7 +356,7 @@ public class PlayerUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
         coins = (coins - cCoin) / 100;
         int sCoin = coins % 100;
         coins = (coins - sCoin) / 100;
-        int gCoin = coins % 100;
+        int gCoin = coins;
 
         copperCoinsText.SetText(cCoin.ToString());
         silverCoinsText.SetText(sCoin.ToString());
