@@ -33,7 +33,7 @@ public class DatabaseTests
         }
     }
 
-    static FieldInfo MobField(string name) => typeof(MobHandler).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
+    static FieldInfo StaticField(Type type, string name) => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
 
     // Job 1: item catalogue
 
@@ -118,7 +118,7 @@ public class DatabaseTests
         {
             WithServer(0, _ =>
             {
-                MobField("init").SetValue(null, false);
+                StaticField(typeof(MobHandler), "init").SetValue(null, false);
                 Assert.Equal(5, MobHandler.MobCount);
             });
             Assert.Equal("Worm", MobHandler.GetMobInfo(0).mobName);
@@ -133,7 +133,7 @@ public class DatabaseTests
         finally
         {
             mobs.DeleteMany(m => m.mobID == 7);
-            ((Dictionary<int, MobInfo>)MobField("mobs").GetValue(null))?.Remove(7);
+            ((Dictionary<int, MobInfo>)StaticField(typeof(MobHandler), "mobs").GetValue(null))?.Remove(7);
         }
     }
 
@@ -142,7 +142,7 @@ public class DatabaseTests
     {
         WithServer(0, _ =>
         {
-            MobField("init").SetValue(null, false);
+            StaticField(typeof(MobHandler), "init").SetValue(null, false);
             var all = MobHandler.AllMobs;
             all[1].mobName = "Changed";
             all[1].dropTable.dropTable[0].itemID = 99;
@@ -263,8 +263,8 @@ public class DatabaseTests
     public void SpriteSheetsLoadOnceAndGiveSpritesByTypeAndId()
     {
         // Asked for all of a sheet first, the handler loads the sheets itself.
-        typeof(SpriteHandler).GetField("init", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        ((Dictionary<Item.ItemType, Sprite[]>)typeof(SpriteHandler).GetField("loadedSprites", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        StaticField(typeof(SpriteHandler), "init").SetValue(null, false);
+        ((Dictionary<Item.ItemType, Sprite[]>)StaticField(typeof(SpriteHandler), "loadedSprites").GetValue(null)).Clear();
         var weapons = SpriteHandler.GetAllSprites(Item.ItemType.Equip);
         Assert.Equal((3, 4, 2), (SpriteHandler.SpriteCount(Item.ItemType.Coin), SpriteHandler.SpriteCount(Item.ItemType.MobDrop), SpriteHandler.SpriteCount(Item.ItemType.Equip)));
         Assert.Same(weapons[1], new Item { type = Item.ItemType.Equip, spriteID = 1 }.GetSprite());
