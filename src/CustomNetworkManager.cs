@@ -135,17 +135,17 @@ public class CustomNetworkManager : NetworkManager
     /// <param name="conn">Connection from client.</param>
     public override void OnServerAddPlayer(NetworkConnection conn)
     {
-        AuthInfo auth = (AuthInfo)conn.authenticationData;
+        AuthInfo authInfo = (AuthInfo)conn.authenticationData;
 
         //Create player
         GameObject player = Instantiate(playerPrefab);
 
         PlayerInformationSaverLoader loader = player.GetComponent<PlayerInformationSaverLoader>();
 
-        print(auth.characterID);
-        print(auth.playerIdentifer);
+        print(authInfo.characterID);
+        print(authInfo.playerIdentifer);
 
-       CharacterInformation info = MongoDBConnector.Instance.FindDocument<CharacterInformation>("characters", x => x.characterID == auth.characterID && x.identifier == auth.playerIdentifer);
+       CharacterInformation info = MongoDBConnector.Instance.FindDocument<CharacterInformation>("characters", x => x.characterID == authInfo.characterID && x.identifier == authInfo.playerIdentifer);
 
         loader.LoadInformation(info);
 

@@ -45,9 +45,9 @@ public static class ItemHandler
         }
 
         //Adds items to db (if not already added)
-        foreach (var alltheItemTypes in items)
+        foreach (var itemsOfType in items)
         {
-            foreach(var item in alltheItemTypes.Value)
+            foreach(var item in itemsOfType.Value)
             {
                 AddItemToDatabase(item.Value);
             }

@@ -71,9 +71,9 @@ public class MobEffects : NetworkBehaviour
 
         for (int i = 0; i < 60; i++) {
             t += (1f / 60);
-            Color time = Color.Lerp(Color.white, transparent, t);
-            renderer.color = time;
-            shadowRenderer.color = time;
+            Color color = Color.Lerp(Color.white, transparent, t);
+            renderer.color = color;
+            shadowRenderer.color = color;
             yield return new WaitForEndOfFrame();
         }
     }

@@ -89,11 +89,11 @@ public static class MobHandler
         }
         else
         {
-            string _location = $"Animators/{spriteName}";
-            Debug.Log(_location);
+            string location = $"Animators/{spriteName}";
+            Debug.Log(location);
             // A missing asset loads as null, and that null is cached, so later calls return null
             // without retrying the load.
-            RuntimeAnimatorController obj = Resources.Load<RuntimeAnimatorController>(_location);
+            RuntimeAnimatorController obj = Resources.Load<RuntimeAnimatorController>(location);
             loadedAnimators[spriteName] = obj;
             return obj;
         }
@@ -107,14 +107,14 @@ public static class MobHandler
         }
 
         // Unlike GetMobInfo, an unknown mobId throws here instead of giving back an empty mob.
-        MobInfo _m = mobs[mobId];
+        MobInfo mob = mobs[mobId];
 
         if (!initAnimators)
         {
             LoadAnimators();
         }
 
-        string spriteName = animatorReferences[_m.spriteID];
+        string spriteName = animatorReferences[mob.spriteID];
 
         if (loadedAnimators.ContainsKey(spriteName))
         {
@@ -122,9 +122,9 @@ public static class MobHandler
         }
         else
         {
-            string _location = $"Animators/{spriteName}";
-            Debug.Log(_location);
-            RuntimeAnimatorController obj = Resources.Load<RuntimeAnimatorController>(_location);
+            string location = $"Animators/{spriteName}";
+            Debug.Log(location);
+            RuntimeAnimatorController obj = Resources.Load<RuntimeAnimatorController>(location);
             loadedAnimators[spriteName] = obj;
             return obj;
         }

@@ -84,14 +84,14 @@ public class MobInfo : ICloneable
     /// <returns></returns>
     public object Clone()
     {
-        MobInfoStats sto = null;
+        MobInfoStats statsCopy = null;
         if (stats == null)
         {
-            sto = new MobInfoStats();
+            statsCopy = new MobInfoStats();
         }
         else
         {
-            sto = stats.Clone();
+            statsCopy = stats.Clone();
         }
         // _id is not copied, and dropTable.Clone() throws when dropTable is null.
         return new MobInfo()
@@ -102,7 +102,7 @@ public class MobInfo : ICloneable
             behaviourID = behaviourID,
             dropTable = dropTable.Clone(),
             spriteID = spriteID,
-            stats = sto
+            stats = statsCopy
         };
     }
 }

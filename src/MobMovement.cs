@@ -45,13 +45,13 @@ public class MobMovement : MonoBehaviour
     }
 
     IEnumerator KnockbackRoutine(Vector2 hitPos, float mag) {
-        Vector2 targetPos = (Vector2)transform.position - hitPos;
-        targetPos.Normalize();
+        Vector2 force = (Vector2)transform.position - hitPos;
+        force.Normalize();
         // The push points away from the hit position, with a strength of mag divided by 5. For
         // example, mag 10 gives an impulse of 2.
-        targetPos *= mag / 5;
+        force *= mag / 5;
 
-        rigid.AddForce(targetPos, ForceMode2D.Impulse);
+        rigid.AddForce(force, ForceMode2D.Impulse);
 
         yield return new WaitForEndOfFrame();
     }

@@ -79,9 +79,9 @@ public class PlayerCombat : NetworkBehaviour
         //Stop the damage coroutine before starting it
         Extensions.StopCoroutineIfRunning(damageRoutine, this);
 
-        int truamt = CalculateRealDamage(attacker, damage);
+        int realDamage = CalculateRealDamage(attacker, damage);
         
-        damageRoutine = StartCoroutine(DamageRoutine(attacker, truamt));
+        damageRoutine = StartCoroutine(DamageRoutine(attacker, realDamage));
     }
 
     int CalculateRealDamage(GameObject attacker, int damage)

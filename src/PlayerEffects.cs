@@ -90,7 +90,7 @@ public class PlayerEffects : NetworkBehaviour
         Vector2 dir = position + new Vector2(-Random.Range(0.4f, 0.9f), Random.Range(0.2f, 0.7f));
         GameObject obj = Instantiate(indicator, dir, Quaternion.identity);
         //Get to the text indicator
-        TextMeshPro ref2 = obj.transform.Find("TextIndicator").GetComponent<TextMeshPro>();
+        TextMeshPro textIndicator = obj.transform.Find("TextIndicator").GetComponent<TextMeshPro>();
         //Add up all of the pieces of the indicator
         TextMeshPro[] pieces = obj.GetComponentsInChildren<TextMeshPro>();
 
@@ -107,7 +107,7 @@ public class PlayerEffects : NetworkBehaviour
         }
 
         //Make it yellow!
-        ref2.color = Color.yellow;
+        textIndicator.color = Color.yellow;
     }
 
     /// <summary>

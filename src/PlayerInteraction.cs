@@ -40,9 +40,9 @@ public class PlayerInteraction : NetworkBehaviour
     /// </summary>
     private void CheckInteraction()
     {
-        Vector2 bPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        Vector2 mouseWorldPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
-        if(Vector2.Distance(bPos, transform.position) > 3)
+        if(Vector2.Distance(mouseWorldPosition, transform.position) > 3)
         {
             if(toInteract != null)
             {
@@ -53,18 +53,18 @@ public class PlayerInteraction : NetworkBehaviour
         }
 
         //All colliders that the mouse is ontop of that are within a 1.5f x 1.5f box
-        Collider2D[] column = Physics2D.OverlapBoxAll(bPos, new Vector2(1.5f, 1.5f), 0);
+        Collider2D[] colliders = Physics2D.OverlapBoxAll(mouseWorldPosition, new Vector2(1.5f, 1.5f), 0);
         List<GameObject> interactables = new List<GameObject>();
 
-        for (int i = 0; i < column.Length; i++)
+        for (int i = 0; i < colliders.Length; i++)
         {
-            if (column[i].gameObject.TryGetComponent<IInteractable>(out var interact))
+            if (colliders[i].gameObject.TryGetComponent<IInteractable>(out var interact))
             {
-                interactables.Add(column[i].gameObject);
+                interactables.Add(colliders[i].gameObject);
             }
         }
 
-        GameObject closest = ClosestToPosition(bPos, interactables);
+        GameObject closest = ClosestToPosition(mouseWorldPosition, interactables);
 
 
         if (closest)

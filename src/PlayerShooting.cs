@@ -224,8 +224,8 @@ public class PlayerShooting : NetworkBehaviour
     public Vector2 CalculateEndOfWeapon()
     {
         var angle = snappedAngle;
-        var angleRad = Quaternion.Euler(0f, 0f, angle);
-        var offset = (Vector2)(angleRad * new Vector2(1.5f, 0f));
+        var rotation = Quaternion.Euler(0f, 0f, angle);
+        var offset = (Vector2)(rotation * new Vector2(1.5f, 0f));
         return offset + (Vector2)weaponParent.position;
     }
 
@@ -248,7 +248,7 @@ public class PlayerShooting : NetworkBehaviour
 
 
     [Command]
-    void CmdShoot(Vector2 position, Vector2 directon)
+    void CmdShoot(Vector2 position, Vector2 direction)
     {
         if (movement.dashing || !combat.HasWeaponEquipped)
             return;
@@ -261,7 +261,7 @@ public class PlayerShooting : NetworkBehaviour
         // CalculateEndOfWeapon uses.
         position = weaponOrigin + Vector2.ClampMagnitude(position - weaponOrigin, 1.5f);
 
-        var directionNormalized = directon.normalized;
+        var directionNormalized = direction.normalized;
         // Adds up to 5 degrees of spread either way.
         directionNormalized = (Quaternion.Euler(0f, 0f, UnityEngine.Random.Range(-5f, 5f)) * directionNormalized);
         
@@ -286,15 +286,15 @@ public class PlayerShooting : NetworkBehaviour
 
     void RotateWeapon()
     {
-        Vector2 positionOnScreen = Input.mousePosition;
-        Vector2 mouseOnScreen = (Vector2)Camera.main.WorldToScreenPoint(transform.position);
+        Vector2 mouseOnScreen = Input.mousePosition;
+        Vector2 positionOnScreen = Camera.main.WorldToScreenPoint(transform.position);
 
-        positionOnScreen.x = positionOnScreen.x - mouseOnScreen.x;
-        positionOnScreen.y = positionOnScreen.y - mouseOnScreen.y;
+        mouseOnScreen.x = mouseOnScreen.x - positionOnScreen.x;
+        mouseOnScreen.y = mouseOnScreen.y - positionOnScreen.y;
 
         // Negating both axes and adding 180 maps atan2 from -180..180 onto 0..360, the range the
         // flip and layer checks expect.
-        float angle = Mathf.Atan2(-positionOnScreen.y, -positionOnScreen.x) * Mathf.Rad2Deg;
+        float angle = Mathf.Atan2(-mouseOnScreen.y, -mouseOnScreen.x) * Mathf.Rad2Deg;
         angle += 180f;
 
         weaponRotation = angle;

@@ -297,15 +297,15 @@ public class Projectile : MonoBehaviour
         RaycastHit2D[] hits = Physics2D.RaycastAll(transform.position, transform.right, 1f);
         for (int i = 0; i < hits.Length; i++)
         {
-            RaycastHit2D app = hits[i];
-            if (app.collider.gameObject == this.gameObject)
+            RaycastHit2D rayHit = hits[i];
+            if (rayHit.collider.gameObject == this.gameObject)
                 continue;
 
-            if (app.collider.gameObject == hit.gameObject)
+            if (rayHit.collider.gameObject == hit.gameObject)
             {
 
-                Vector2 normal = app.normal;
-                Vector2 pos = app.point;
+                Vector2 normal = rayHit.normal;
+                Vector2 pos = rayHit.point;
 
                 if (isClient)
                     Hit(pos, normal, type);
@@ -348,15 +348,15 @@ public class Projectile : MonoBehaviour
 
             Physics2D.Raycast(this.transform.position, direction, 1f);
             RaycastHit2D[] telePortedhits = Physics2D.RaycastAll(transform.position, direction, 1f);
-            foreach (RaycastHit2D app in telePortedhits)
+            foreach (RaycastHit2D rayHit in telePortedhits)
             {
-                if (app.collider.gameObject == this.gameObject)
+                if (rayHit.collider.gameObject == this.gameObject)
                     continue;
 
-                if (app && app.collider.gameObject != this.gameObject)
+                if (rayHit && rayHit.collider.gameObject != this.gameObject)
                 {
-                    Vector2 normal = app.normal;
-                    Vector2 pos = app.point;
+                    Vector2 normal = rayHit.normal;
+                    Vector2 pos = rayHit.point;
 
                     if (isClient)
                         Hit(pos, normal, type);
