@@ -18,7 +18,7 @@ public class CameraCanvasScaler : CanvasScaler
 
     protected override void HandleScaleWithScreenSize()
     {
-        Vector2 screenSize = new Vector2((float)Screen.width, (float)Screen.height);
+        Vector2 screenSize = new Vector2(Screen.width, Screen.height);
 
         // Handle the editor being incorrectly sized in camera space
         if (canvas.renderMode == RenderMode.ScreenSpaceCamera && canvas.worldCamera != null)

@@ -155,7 +155,7 @@ public class GroundItem : NetworkBehaviour, IInteractable
             Color tmp = start;
 
             float interpolatedSin = ((Time.time - timeAtDestroy) * Mathf.PI);
-            tmp.a = Mathf.Clamp01((Mathf.Sin(interpolatedSin * t + 0)) + 1);
+            tmp.a = Mathf.Clamp01(Mathf.Sin(interpolatedSin * t) + 1);
             spriteRenderer.color = tmp;
             yield return null;
         }
@@ -176,16 +176,13 @@ public class GroundItem : NetworkBehaviour, IInteractable
         {
             t += Time.deltaTime;
 
-            Vector2 newPos = pos;
-
             // Moves dir per second, so an arc of about one second travels the same distance the
             // server applied.
-            newPos = pos += dir * Time.deltaTime;
-            Vector2 tmpPos = newPos;
+            pos += dir * Time.deltaTime;
             // One half sine hop, peaking one unit up at mid-arc.
             Vector2 height = Vector2.up * Mathf.Sin(t * Mathf.PI);
 
-            transform.position = tmpPos;
+            transform.position = pos;
             sprite.localPosition = height;
             yield return null;
         }

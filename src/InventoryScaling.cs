@@ -16,10 +16,10 @@ public class InventoryScaling : MonoBehaviour
         int squareNumber = Mathf.Clamp(NearestSquare(numElements), minColumns, 100);
         int numColumns = squareNumber;
         int firstNumberBelow = (squareNumber - 1) * (squareNumber - 1);
-        float showRows = (((Mathf.Abs(numElements - firstNumberBelow)) >= squareNumber) ? (squareNumber) : (squareNumber - 1));
+        int showRows = Mathf.Abs(numElements - firstNumberBelow) >= squareNumber ? squareNumber : squareNumber - 1;
         // Fixed 12, 50 and 2 add the window padding, header and border around the grid.
         int sizeX = (int)(numColumns * grid.cellSize.x) + 12 + 2 + ((int)grid.spacing.x * numColumns);
-        int sizeY = (int)(showRows * grid.cellSize.y) + 50 + 2 + ((int)grid.spacing.y * (int)showRows);
+        int sizeY = (int)(showRows * grid.cellSize.y) + 50 + 2 + ((int)grid.spacing.y * showRows);
         GetComponent<RectTransform>().sizeDelta = new Vector2(sizeX, sizeY);
     }
 

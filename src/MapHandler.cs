@@ -214,11 +214,11 @@ public class MapHandler : MonoBehaviour
     /// </summary>
     static Tile GetTile(uint tile) {
         Tile coolTile = new Tile();
-        coolTile.tileLayer = (ushort)((tile & (uint)(0x70000000) ) >> (16 + 12));
-        coolTile.tilePosX = (ushort)((tile & (uint)(0x0FC00000)) >> (16 + 6)); 
-        coolTile.tilePosY = (ushort)((tile & (uint)(0x003F0000)) >> 16);
-        coolTile.tileSet =  (ushort)((tile & (uint)(0x0000FE00)) >> 9);
-        coolTile.tileID =   (ushort)((tile & (uint)(0x000001FF)) >> 0);
+        coolTile.tileLayer = (ushort)((tile & 0x70000000) >> (16 + 12));
+        coolTile.tilePosX = (ushort)((tile & 0x0FC00000) >> (16 + 6)); 
+        coolTile.tilePosY = (ushort)((tile & 0x003F0000) >> 16);
+        coolTile.tileSet =  (ushort)((tile & 0x0000FE00) >> 9);
+        coolTile.tileID =   (ushort)(tile & 0x000001FF);
         return coolTile;
     }
 

@@ -104,7 +104,7 @@ public class MobDamageHandler : NetworkBehaviour
                     PlayerStats p = item.Key.GetComponent<PlayerStats>();
                     // Share is damage over max health; 30 damage on a 100 HP mob with xpOnKill 5
                     // gives 1.5, cast to 1.
-                    float dmgPercent = (float)item.Value / (float)stats.maxHp;
+                    float dmgPercent = (float)item.Value / stats.maxHp;
                     p.ReceiveXp((int)(dmgPercent * xpOnKill), transform.position);
                 }
             }

@@ -92,7 +92,7 @@ public class MobMovement : MonoBehaviour
         while (Vector2.Distance(newLocation, oldPosition) > 0.1f) {
             // Steps 0.05 units per frame, or half that while flinching. The loop ends within 0.1
             // units of the target.
-            transform.position = Vector2.MoveTowards(transform.position, new Vector2(newLocation.x, newLocation.y), mobCombat.IsFlinching ? 0.025f : 0.05f);
+            transform.position = Vector2.MoveTowards(transform.position, newLocation, mobCombat.IsFlinching ? 0.025f : 0.05f);
             oldPosition = transform.position;
             animator.animator.SetBool("Moving", true);
             yield return new WaitForEndOfFrame();

@@ -16,7 +16,7 @@ public class PixelBoy : MonoBehaviour
 
     void Update()
     {
-        float y = (float)cam.pixelHeight / (float)cam.pixelWidth;
+        float y = (float)cam.pixelHeight / cam.pixelWidth;
         h = Mathf.RoundToInt(w * y);
     }
 

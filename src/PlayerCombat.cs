@@ -86,8 +86,7 @@ public class PlayerCombat : NetworkBehaviour
 
     int CalculateRealDamage(GameObject attacker, int damage)
     {
-        // The process flag is ignored.
-        Item item = inventory.GetEquippedItem(Item.SlotEquipable.Body, out bool process);
+        Item item = inventory.GetEquippedItem(Item.SlotEquipable.Body, out _);
 
         // Defense is subtracted as is, e.g. 10 damage minus 4 defense is 6; a result below 0 is
         // clamped to 0 later.

@@ -234,9 +234,7 @@ public class PlayerShooting : NetworkBehaviour
     /// </summary>
     float roundToX(float current, float x)
     {
-        var tempVal = (float)Mathf.Ceil(current / x) * x;
-
-        return tempVal;
+        return Mathf.Ceil(current / x) * x;
     }
 
     #region rotations
@@ -265,9 +263,7 @@ public class PlayerShooting : NetworkBehaviour
         // Adds up to 5 degrees of spread either way.
         directionNormalized = (Quaternion.Euler(0f, 0f, UnityEngine.Random.Range(-5f, 5f)) * directionNormalized);
         
-        int damage;
-        bool broken;
-        damage = inv.GetEquippedItem(Item.SlotEquipable.Mainhand, out broken).stats.attackStat;
+        int damage = inv.GetEquippedItem(Item.SlotEquipable.Mainhand, out _).stats.attackStat;
         // With exponent 1/accuracy, accuracy above 1 pushes rolls toward the top of the range.
         damage = r.WeightedRandomNumber(1f, damage, 1f / stats.accuracy);
 

@@ -182,11 +182,11 @@ public class PlayerUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
         if (!active)
             return;
 
-        // The casts give a fractional fill: 30 of 120 mana fills 0.25, where integer division
+        // The cast gives a fractional fill: 30 of 120 mana fills 0.25, where integer division
         // would give 0.
-        float mpPercent = (float)playerStats.currentMp / (float)playerStats.maxMp;
-        float hpPercent = (float)playerStats.currentHp / (float)playerStats.maxHp;
-        float xpPercent = (float)playerStats.currentXp / (float)playerStats.LevelXP;
+        float mpPercent = (float)playerStats.currentMp / playerStats.maxMp;
+        float hpPercent = (float)playerStats.currentHp / playerStats.maxHp;
+        float xpPercent = (float)playerStats.currentXp / playerStats.LevelXP;
 
         mpBar.fillAmount = mpPercent;
         hpBar.fillAmount = hpPercent;

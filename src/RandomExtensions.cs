@@ -22,7 +22,7 @@ public static class RandomExtensions
         // Max is raised by one so truncation can still reach the original max, e.g. min 1, max 10
         // gives values 1 to 10 when NextDouble is below 1.
         max = max + 1;
-        var val = (float)(min + (max - min) * Mathf.Pow((float)rand.NextDouble(), exponent));
+        var val = min + (max - min) * Mathf.Pow((float)rand.NextDouble(), exponent);
         return (int)val;
     }
 }

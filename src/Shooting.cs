@@ -74,11 +74,10 @@ public class Shooting : NetworkBehaviour
         Vector2 velocity = spawnDirection * projectileVelocity;
         // Facing angle in degrees from the velocity. Direction (0,1) gives 90.
         float rotation = Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg;
-        Vector2 spawnPos = spawnPosition;
         Guid guid = Guid.NewGuid();
         ProjectileSpawnMessage spawn = new ProjectileSpawnMessage{
             projGUID = guid,
-            position = spawnPos,
+            position = spawnPosition,
             velocity = velocity,
             rotation = rotation,
             timeAlive = 1.5f,
@@ -86,7 +85,7 @@ public class Shooting : NetworkBehaviour
         };
 
 
-        GameObject proj = Instantiate(projectilePrefab,spawnPos,Quaternion.Euler(0,0,rotation));
+        GameObject proj = Instantiate(projectilePrefab,spawnPosition,Quaternion.Euler(0,0,rotation));
         proj.GetComponent<Rigidbody2D>().velocity = velocity;
         Projectile baseObject = proj.GetComponent<Projectile>();
         baseObject.damage = damage;
