@@ -132,7 +132,7 @@ static class Program
     {
         NetworkClient.RegisterHandler<DebugMessage>((conn, m) =>
         {
-            Console.ForegroundColor = (ConsoleColor)m.c;
+            Console.ForegroundColor = (ConsoleColor)m.color;
             Console.WriteLine(m.message);
             Console.ResetColor();
         }, false);

@@ -69,12 +69,12 @@ class CommandParser
             totalMessage = String.Join(" ", segments.Skip(1));
 
             s.message = "[Server]: " + totalMessage;
-            s.c = (short)ConsoleColor.Magenta;
+            s.color = (short)ConsoleColor.Magenta;
         }
         else
         {
             s.message = "Not enough arguments";
-            s.c = (short)ConsoleColor.Red;
+            s.color = (short)ConsoleColor.Red;
         }
 
         //Alert everyone/print to chat
@@ -111,7 +111,7 @@ class CommandParser
         var d = new DebugMessage()
         {
             message = helpMsg,
-            c = (short)ConsoleColor.Green
+            color = (short)ConsoleColor.Green
         };
         requester.Send(d);
     }
@@ -135,7 +135,7 @@ class CommandParser
             playerNames = playerNames.Substring(0, playerNames.Length - 1);
 
         s.message = playerNames;
-        s.c = (short)ConsoleColor.Green;
+        s.color = (short)ConsoleColor.Green;
 
         requester.Send(s);
     }
@@ -145,7 +145,7 @@ class CommandParser
         var s = new DebugMessage();
         if (segments.Length < 4)
         {
-            s.c = (short)ConsoleColor.Red;
+            s.color = (short)ConsoleColor.Red;
             s.message = "Invalid argument count";
         }
         else
@@ -182,12 +182,12 @@ class CommandParser
 
                 bool added = playerInventory.AddItem(item);
 
-                s.c = (short)(added ? ConsoleColor.Green : ConsoleColor.Red);
+                s.color = (short)(added ? ConsoleColor.Green : ConsoleColor.Red);
                 s.message = string.Format(added ? "Added {0}x{1} to player: {2}" : "No room for {0}x{1} in player: {2}", item.name, item.amount, playerNameOrID);
             }
             catch
             {
-                s.c = (short)ConsoleColor.Red;
+                s.color = (short)ConsoleColor.Red;
                 s.message = "Syntax error";
             }
         }

@@ -5,14 +5,14 @@ using Mirror;
 public class DebugMessage : MessageBase
 {
     public string message;
-    public short c;
+    public short color;
 
     public override void Serialize(NetworkWriter writer)
     {
         base.Serialize(writer);
 
         writer.WriteString(message);
-        writer.WriteInt16(c);
+        writer.WriteInt16(color);
     }
 
     public override void Deserialize(NetworkReader reader)
@@ -20,6 +20,6 @@ public class DebugMessage : MessageBase
         base.Deserialize(reader);
 
         message = reader.ReadString();
-        c = reader.ReadInt16();
+        color = reader.ReadInt16();
     }
 }

@@ -150,12 +150,12 @@ public class ChatTests : IDisposable
         var ask = Console();
 
         var help = ask("help");
-        Assert.Equal((short)ConsoleColor.Green, help.c);
+        Assert.Equal((short)ConsoleColor.Green, help.color);
         Assert.Equal(new[] { "help", "say", "playing", "additem", "restart" }, help.message.Split('\n').Select(l => l.Split(':')[0]));
         Assert.Equal("say: Sends a message to all clients. Useage (say <msg>)", ask("help say").message);
 
         var say = ask("say hi all");
-        Assert.Equal(("[Server]: hi all", (short)ConsoleColor.Magenta), (say.message, say.c));
+        Assert.Equal(("[Server]: hi all", (short)ConsoleColor.Magenta), (say.message, say.color));
         Assert.Equal(("hi all", "bob2"), (s.Chat.messages[0].message, s.Chat.messages[0].senderName));
 
         Assert.Equal("0: bob2", ask("playing").message);
@@ -175,13 +175,13 @@ public class ChatTests : IDisposable
         var s = Game.Host("chatter", "secret");
         var ask = Console();
         var few = ask("additem chatter 2");
-        Assert.Equal(("Invalid argument count", (short)ConsoleColor.Red), (few.message, few.c));
+        Assert.Equal(("Invalid argument count", (short)ConsoleColor.Red), (few.message, few.color));
         Assert.Equal("Syntax error", ask("additem chatter two 12 5").message);
         Assert.Equal("Syntax error", ask("additem nobody 2 12 5").message);
         Assert.Equal("Syntax error", ask("additem 9 2 12 5").message);
         while (s.Player.GetComponent<PlayerInventory>().AddItem(ItemHandler.GetItem(Item.ItemType.Equip, 0))) { }
         var full = ask("additem chatter 3 0 1");
-        Assert.Equal(("No room for Wooden Bowx1 in player: chatter", (short)ConsoleColor.Red), (full.message, full.c));
+        Assert.Equal(("No room for Wooden Bowx1 in player: chatter", (short)ConsoleColor.Red), (full.message, full.color));
         Assert.Equal("Not enough arguments", ask("say").message);
         Assert.Equal("Unknown command", ask("help dance").message);
         Assert.Equal("0: chatter", ask("PLAYING").message);

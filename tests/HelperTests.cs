@@ -181,8 +181,8 @@ public class HelperTests : IDisposable
         var chat = Back(new Chat.ChatMessage { message = "hi", senderID = -3, senderName = "chatter" });
         Assert.Equal(("hi", -3, "chatter"), (chat.message, chat.senderID, chat.senderName));
         Assert.Equal("help", Back(new ConsoleMessage { message = "help" }).message);
-        var debug = Back(new DebugMessage { message = "ok", c = (short)ConsoleColor.Green });
-        Assert.Equal(("ok", (short)ConsoleColor.Green), (debug.message, debug.c));
+        var debug = Back(new DebugMessage { message = "ok", color = (short)ConsoleColor.Green });
+        Assert.Equal(("ok", (short)ConsoleColor.Green), (debug.message, debug.color));
         Assert.Equal("key", Back(new DHAuth.KeyMessage { publicKey = "key" }).publicKey);
         var cred = Back(new DHAuth.CredentialsMessage { register = true, username = "u", password = "p" });
         Assert.Equal((true, "u", "p"), (cred.register, cred.username, cred.password));
