@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The jobs that read and write the database (issue 3), through the game's own classes and the
+/// Reading and writing the database, through the game's own classes and the
 /// MongoDB stand-in started in this process with data/mmodatabase.json.
 /// </summary>
 public class DatabaseTests
@@ -35,7 +35,7 @@ public class DatabaseTests
 
     static FieldInfo StaticField(Type type, string name) => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
 
-    // Job 1: item catalogue
+    // Item catalogue
 
     [Fact]
     public void ItemCatalogueLoadsTheStoredItems()
@@ -104,7 +104,7 @@ public class DatabaseTests
         }
     }
 
-    // Job 2: mob catalogue
+    // Mob catalogue
 
     [Fact]
     public void MobCatalogueReadsStoredMobsLetsBuiltInsWinAndWritesAllBack()
@@ -160,7 +160,7 @@ public class DatabaseTests
         Assert.Throws<KeyNotFoundException>(() => MobHandler.GetAnimator(42));
     }
 
-    // Job 3: map
+    // Map
 
     [Fact]
     public void LoadChunkGivesTheStoredChunkOrNull()
@@ -189,7 +189,7 @@ public class DatabaseTests
         });
     }
 
-    // Job 4: characters
+    // Characters
 
     [Fact]
     public void CharacterLoadsSavesOneDocumentAndLoadsBackTheSame()
@@ -242,7 +242,7 @@ public class DatabaseTests
         Assert.Equal(("Leather Vest", 2), (vest.name, vest.stats.defenseStat));
     }
 
-    // Job 5: database access
+    // Database access
 
     [Fact]
     public void ConnectorFindsWithAFilterAnExpressionOrNone()
@@ -257,7 +257,7 @@ public class DatabaseTests
         Assert.True(Db.FindDocuments<SavedBaseItem>("items").Count >= 6);
     }
 
-    // Job 6: sprites
+    // Sprites
 
     [Fact]
     public void SpriteSheetsLoadOnceAndGiveSpritesByTypeAndId()

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The HUD, window, inventory and tooltip jobs, played by the logged-in host through the pointer and keys.</summary>
+/// <summary>The HUD, windows, inventory and tooltips, played by the logged-in host through the pointer and keys.</summary>
 public class HudTests : IDisposable
 {
     public void Dispose() => Game.Reset();

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>The four login-screen jobs, each started from its button as the example starts it.</summary>
+/// <summary>The four login-screen buttons, each clicked as the example clicks it.</summary>
 public class StartTests : IDisposable
 {
     public void Dispose() => Game.Reset();
