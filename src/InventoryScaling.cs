@@ -5,8 +5,6 @@ public class InventoryScaling : MonoBehaviour
 {
     [SerializeField] private GridLayoutGroup grid;
 
-    private int[] squareNumbers = new int[] { 0, 1, 4, 9, 16, 25, 36 };
-
     private const int minColumns = 5;
 
     public void ResizeWindow(int numElements)
