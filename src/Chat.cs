@@ -52,14 +52,18 @@ public class Chat : MonoBehaviour {
         if(!nameTranslationTable.ContainsKey(message.senderID))
             nameTranslationTable.Add(message.senderID, message.senderName);
 
+        LogMessage(message);
+
+        OnMessageReceived?.Invoke(message);
+    }
+
+    void LogMessage(ChatMessage message) {
         // Insert at 0 keeps newest first, and the removal past 100 drops the oldest.
         messages.Insert(0, message);
 
         if(messages.Count > maxMessagesLogged) {
             messages.RemoveAt(maxMessagesLogged);
         }
-
-        OnMessageReceived?.Invoke(message);
     }
 
     /// <summary>
@@ -92,11 +96,8 @@ public class Chat : MonoBehaviour {
                 messageToSend.senderName = NetworkServer.localConnection.identity.GetComponent<PlayerName>().playerName;
             }
             
-            if (NetworkClient.active == false) {
-                messages.Insert(0, messageToSend);
-                if (messages.Count > maxMessagesLogged)
-                    messages.RemoveAt(maxMessagesLogged);
-            }
+            if (NetworkClient.active == false)
+                LogMessage(messageToSend);
 
             NetworkServer.SendToAll(messageToSend);
         } else {
